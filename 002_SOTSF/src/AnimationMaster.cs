@@ -27,6 +27,20 @@ namespace SOTSF
         private Hashtable htTexture;
         #endregion
         /// <summary>
+        /// Sheets go into the given texture table. Both cell sprites are sized on a 128 x 128
+        /// texture of that table; the left one is mirrored.
+        /// </summary>
+        public AnimationMaster(Device device, Hashtable Textures)
+        {
+            _device = device;
+            htTexture = Textures;
+            gsRightAnimateCell = new GraphicsSprite();
+            gsRightAnimateCell.SetTexture(htTexture, "UNIT_SHADOW");
+            gsLeftAnimateCell = new GraphicsSprite();
+            gsLeftAnimateCell.SetTexture(htTexture, "UNIT_SHADOW");
+            gsLeftAnimateCell.ScaleBy(-1, 1);
+        }
+        /// <summary>
         /// Cell numbers below 1000 address the faction's facing sheet. Numbers from 1000 to 1999
         /// address the shared ANIM_NINJA_LEVEL sheet, with 1000 subtracted. Any other number keeps
         /// only the faction name as the texture key.
@@ -43,7 +57,7 @@ namespace SOTSF
                 {
                     // For faction 6 the cell number also chooses a numbered sheet suffix, and the
                     // cell number is reduced to a position within that sheet.
-                    TextureGroup += "-" + (CellNum/255).ToString();
+                    TextureGroup += "-" + (CellNum/256).ToString();
                     CellNum = CellNum % 256;
                 }
             }

@@ -66,7 +66,7 @@ namespace SOTSF
 			int AnimationFrame = -1;
 			switch(_AttackType)
 			{
-				case ((int)AttacksEnum.Punch):
+				case ((int)NinjaFeat.Basic_Punch):
 				{
 					AnimationFrame = Basic_Punch.GetNextCell(ElapsedTime);
 					if (Basic_Punch.IsMiddleCell() && !EffectTriggered) 
@@ -77,7 +77,7 @@ namespace SOTSF
 					}
 					break;
 				}
-				case ((int)AttacksEnum.Kick):
+				case ((int)NinjaFeat.Basic_Kick):
 				{
 					AnimationFrame = Basic_Kick.GetNextCell(ElapsedTime);
 					if (Basic_Kick.IsMiddleCell() && !EffectTriggered) 
@@ -87,13 +87,13 @@ namespace SOTSF
 					}
 					break;
 				}
-				case ((int)AttacksEnum.ThrowStar):
+				case ((int)NinjaFeat.Basic_Star):
 				{
 					AnimationFrame = ThrowStar.GetNextCell(ElapsedTime);
 					if (ThrowStar.IsMiddleCell() && !EffectTriggered) 
 					{
 						EffectTriggered = true;
-						((Unit)UnitList[_InitiatorIndex]).AddProjectile(new ProjectileEvent(_InitiatorIndex, _TargetIndex, ((int)ProjectileEventEnum.ThrowingStar)));
+						((Unit)UnitList[_InitiatorIndex]).AddProjectile(new ProjectileEvent(_InitiatorIndex, _TargetIndex, ((int)ProjectileType.ThrowingStar)));
 					}
 					// The star is thrown at the middle cell but damage is rolled only when the
 					// animation reports -1 (finished). The second flag keeps that roll to a single
@@ -105,7 +105,7 @@ namespace SOTSF
 					}
 					break;
 				}
-				case ((int)AttacksEnum.FistOfTheMonkey):
+				case ((int)NinjaFeat.Fist_Of_The_Monkey):
 				{
 					AnimationFrame = Fist_Of_The_Monkey.GetNextCell(ElapsedTime);
 					if (Fist_Of_The_Monkey.IsMiddleCell() && !EffectTriggered) 
@@ -115,7 +115,7 @@ namespace SOTSF
 					}
 					break;
 				}
-				case ((int)AttacksEnum.RainOfBlows):
+				case ((int)NinjaFeat.Rain_Of_Blows):
 				{
 					AnimationFrame = Rain_Of_Blows.GetNextCell(ElapsedTime);
 					if (Rain_Of_Blows.IsMiddleCell() && !EffectTriggered) 
@@ -133,7 +133,7 @@ namespace SOTSF
 					}
 					break;
 				}
-				case ((int)AttacksEnum.SpinningHeel):
+				case ((int)NinjaFeat.Spinning_Heel):
 				{
 					AnimationFrame = Spinning_Heel.GetNextCell(ElapsedTime);
 					if (Spinning_Heel.IsMiddleCell() && !EffectTriggered) 
@@ -143,7 +143,7 @@ namespace SOTSF
 					}
 					break;
 				}
-				case ((int)AttacksEnum.ScreamingKickOfFury):
+				case ((int)NinjaFeat.Screaming_Kick_of_Fury):
 				{
 					AnimationFrame = Screaming_Kick_Of_Fury.GetNextCell(ElapsedTime);
 					if (Screaming_Kick_Of_Fury.IsMiddleCell() && !EffectTriggered) 
@@ -153,7 +153,7 @@ namespace SOTSF
 					}
 					break;
 				}
-				case ((int)AttacksEnum.SpittingCobra):
+				case ((int)NinjaFeat.Spitting_Cobra):
 				{
 					AnimationFrame = Spitting_Cobra.GetNextCell(ElapsedTime);
 					if (Spitting_Cobra.IsMiddleCell() && !EffectTriggered) 
@@ -166,7 +166,7 @@ namespace SOTSF
 					}
 					break;
 				}
-				case ((int)AttacksEnum.Paralysis3PointStrike):
+				case ((int)NinjaFeat.Three_Point_Paralysis_Strike):
 				{
 					AnimationFrame = Three_Point_Paralysis_Strike.GetNextCell(ElapsedTime);
 					if (Three_Point_Paralysis_Strike.IsMiddleCell() && !EffectTriggered) 
@@ -177,7 +177,7 @@ namespace SOTSF
 					}
 					break;
 				}
-				case ((int)AttacksEnum.NC_EnergyDrain):
+				case ((int)NinjaFeat.Black_Decay):
 				{
 					// This case has no animation and no middle-cell gate, so the roll happens on
 					// the call itself and the method returns -1.
@@ -190,7 +190,7 @@ namespace SOTSF
 					}
 					break;
 				}
-				case ((int)AttacksEnum.NC_EnergySiphon):
+				case ((int)NinjaFeat.Withering_Drain):
 				{
 					if(BaseAttack(UnitList, TextEvents, ((Unit)UnitList[_TargetIndex]).MEN, ((Unit)UnitList[_InitiatorIndex]).MEN,World.D20(rand), _TargetIndex, 0, CurrentMap))
 					{
@@ -202,7 +202,7 @@ namespace SOTSF
 					}
 					break;
 				}
-				case ((int)AttacksEnum.NS_Stun):
+				case ((int)NinjaFeat.Brilliant_Star):
 				{
 					// This attack has no animation, so AnimationFrame stays -1 and the attack
 					// resolves in this one call. SecondEffect is set anyway.
@@ -216,7 +216,7 @@ namespace SOTSF
 					HandAttackSound(Audio, 0.4F);
 					break;
 				}
-				case ((int)AttacksEnum.NS_MultiStarAttack):
+				case ((int)NinjaFeat.Star_Storm):
 				{
 					// The throw count grows with level through integer division. For example,
 					// level 7 gives 2 + 7/5 = 3 throws, and level 4 gives 2.
@@ -226,7 +226,7 @@ namespace SOTSF
 					{
 						RepeatTimes ++;
                         BaseAttack(UnitList, TextEvents, ((Unit)UnitList[_TargetIndex]).AGI, ((Unit)UnitList[_InitiatorIndex]).AGI, World.D6(rand), _TargetIndex, 2, CurrentMap);
-						((Unit)UnitList[_InitiatorIndex]).AddProjectile(new ProjectileEvent(_InitiatorIndex, _TargetIndex, ((int)ProjectileEventEnum.ThrowingStar)));
+						((Unit)UnitList[_InitiatorIndex]).AddProjectile(new ProjectileEvent(_InitiatorIndex, _TargetIndex, ((int)ProjectileType.ThrowingStar)));
 						// Another throw needs at least 2 energy, the same amount each throw
 						// charges through BaseAttack. Clearing EffectTriggered and restarting the
 						// animation lets the next middle cell fire again.
@@ -239,7 +239,7 @@ namespace SOTSF
 					}
 					break;
 				}
-				case ((int)AttacksEnum.NS_MultiPunch):
+				case ((int)NinjaFeat.Double_Viper_Strike):
 				{
 					AnimationFrame = Basic_Punch.GetNextCell(ElapsedTime);
 					if (Basic_Punch.IsMiddleCell() && !EffectTriggered) 
@@ -251,7 +251,7 @@ namespace SOTSF
 					}
 					break;
 				}
-				case ((int)AttacksEnum.NS_Dance_Of_Fifty_Kicks):
+				case ((int)NinjaFeat.Dance_Of_Fifty_Kicks):
 				{
 					AnimationFrame = Dance_Of_Fifty_Kicks.GetNextCell(ElapsedTime);
 					if (Dance_Of_Fifty_Kicks.IsMiddleCell() && !EffectTriggered) 
@@ -267,13 +267,13 @@ namespace SOTSF
 					}
 					break;
 				}
-				case ((int)AttacksEnum.NS_SpecialPunch):
+				case ((int)NinjaFeat.Lightning_Strike):
 				{
 					BaseAttack(UnitList, TextEvents, ((Unit)UnitList[_TargetIndex]).MEN, ((Unit)UnitList[_InitiatorIndex]).MEN,World.D20(rand), _TargetIndex, 0, CurrentMap);
 					HandAttackSound(Audio, 0);
 					break;
 				}
-				case ((int)AttacksEnum.NS_FlyingLotusStrike):
+				case ((int)NinjaFeat.Flying_Lotus_Strike):
 				{
 					AnimationFrame = Flying_Lotus_Strike.GetNextCell(ElapsedTime);
 					if (Flying_Lotus_Strike.IsMiddleCell() && !EffectTriggered) 
@@ -295,7 +295,7 @@ namespace SOTSF
 			int AnimationFrame = -1;
 			switch(_AttackType)
 			{
-				case ((int)PirateAttackEnum.MeleeWeak):
+				case ((int)PirateFeat.Melee_Weak):
 				{
 					AnimationFrame = PirateMelee_Weak.GetNextCell(ElapsedTime);
 					if (PirateMelee_Weak.IsMiddleCell() && !EffectTriggered) 
@@ -305,7 +305,7 @@ namespace SOTSF
 					}
 					break;
 				}
-				case ((int)PirateAttackEnum.MeleeStrong):
+				case ((int)PirateFeat.Melee_Strong):
 				{
 					AnimationFrame = PirateMelee_Strong.GetNextCell(ElapsedTime);
 					if (PirateMelee_Strong.IsMiddleCell() && !EffectTriggered) 
@@ -319,18 +319,18 @@ namespace SOTSF
 					}
 					break;
 				}
-				case ((int)PirateAttackEnum.Shoot):
+				case ((int)PirateFeat.Ranged):
 				{
 					AnimationFrame = PirateShoot.GetNextCell(ElapsedTime);
 					if (PirateShoot.IsMiddleCell() && !EffectTriggered) 
 					{
 						EffectTriggered = true;
-						// Factions 0, 3 and 4 fire arrows, and all others throw shuriken.
+						// Factions 0, 3 and 4 fire bullets, and all others throw daggers.
 						if ((((Unit)UnitList[_InitiatorIndex]).Faction == 0)
 							|| (((Unit)UnitList[_InitiatorIndex]).Faction == 3)
 							|| (((Unit)UnitList[_InitiatorIndex]).Faction == 4))
-							((Unit)UnitList[_InitiatorIndex]).AddProjectile(new ProjectileEvent(_InitiatorIndex, _TargetIndex, ((int)ProjectileEventEnum.Arrow)));
-						else ((Unit)UnitList[_InitiatorIndex]).AddProjectile(new ProjectileEvent(_InitiatorIndex, _TargetIndex, ((int)ProjectileEventEnum.Shuriken)));
+							((Unit)UnitList[_InitiatorIndex]).AddProjectile(new ProjectileEvent(_InitiatorIndex, _TargetIndex, ((int)ProjectileType.Bullet)));
+						else ((Unit)UnitList[_InitiatorIndex]).AddProjectile(new ProjectileEvent(_InitiatorIndex, _TargetIndex, ((int)ProjectileType.Dagger)));
 					}
 					// As with the thrown star, damage is rolled when the shot animation finishes,
 					// after the projectile has been launched.
@@ -341,7 +341,7 @@ namespace SOTSF
 					}
 					break;
 				}
-				case ((int)PirateAttackEnum.Paralysis):
+				case ((int)PirateFeat.Stun):
 				{
 					AnimationFrame = PirateCast.GetNextCell(ElapsedTime);
 					if (PirateCast.IsMiddleCell() && !EffectTriggered) 
@@ -351,7 +351,7 @@ namespace SOTSF
 					}
 					break;
 				}
-				case ((int)PirateAttackEnum.Drain):
+				case ((int)PirateFeat.Drain):
 				{
 					AnimationFrame = PirateCast.GetNextCell(ElapsedTime);
 					if (PirateCast.IsMiddleCell() && !EffectTriggered) 
@@ -366,7 +366,7 @@ namespace SOTSF
 					}
 					break;
 				}
-				case ((int)PirateAttackEnum.NegateEnergy): 
+				case ((int)PirateFeat.Boss_Power_1): 
 				{
 					AnimationFrame = PirateCast.GetNextCell(ElapsedTime);
 					if (PirateCast.IsMiddleCell() && !EffectTriggered) 
@@ -383,7 +383,7 @@ namespace SOTSF
 					}
 					break;
 				}
-				case ((int)PirateAttackEnum.NegateAttack): 
+				case ((int)PirateFeat.Boss_Power_2): 
 				{
 					AnimationFrame = PirateCast.GetNextCell(ElapsedTime);
 					if (PirateCast.IsMiddleCell() && !EffectTriggered) 
@@ -399,7 +399,7 @@ namespace SOTSF
 					}
 					break;
 				}
-				case ((int)PirateAttackEnum.EnergyDrain): 
+				case ((int)PirateFeat.Boss_Power_3): 
 				{
 					AnimationFrame = PirateCast.GetNextCell(ElapsedTime);
 					if (PirateCast.IsMiddleCell() && !EffectTriggered) 
@@ -414,7 +414,7 @@ namespace SOTSF
 					}
 					break;
 				}
-				case ((int)PirateAttackEnum.LifeDrain): 
+				case ((int)PirateFeat.Boss_Power_4): 
 				{
 					AnimationFrame = PirateCast.GetNextCell(ElapsedTime);
 					if (PirateCast.IsMiddleCell() && !EffectTriggered) 
@@ -447,8 +447,8 @@ namespace SOTSF
 			Microsoft.DirectX.Vector2 TargetHardLoc = ((Unit)UnitList[TargetIndex]).HardLoc;
 			// Ninja targets are blocked only by Paralysis_Immunity, and other factions only by
 			// Paralysis_Resistance. Either one blocks the stun completely.
-			if (((((Unit)UnitList[TargetIndex]).Faction == 6) && (((Unit)UnitList[TargetIndex]).HasFeat((int)Feats.Paralysis_Immunity))) 
-				|| ((((Unit)UnitList[TargetIndex]).Faction != 6) && (((Unit)UnitList[TargetIndex]).HasFeat((int)Feats.Paralysis_Resistance))))
+			if (((((Unit)UnitList[TargetIndex]).Faction == 6) && (((Unit)UnitList[TargetIndex]).HasFeat((int)NinjaFeat.Battle_Mind))) 
+				|| ((((Unit)UnitList[TargetIndex]).Faction != 6) && (((Unit)UnitList[TargetIndex]).HasFeat((int)PirateFeat.StunImmune))))
 			{
 				TextEvents.Add(new TextEvent("Immune!",3,TargetHardLoc.X+64,TargetHardLoc.Y,TargetHardLoc.X+64, TargetHardLoc.Y - 35,System.Drawing.Color.White,System.Drawing.Color.White, (int)TextEventType.Combat));
 			}
@@ -472,7 +472,7 @@ namespace SOTSF
 				{
                     // For a ninja target with Deathblow, there is a 1 in 20 chance the defense
                     // becomes 999, which no attack roll here can beat.
-                    if (((Unit)UnitList[TargetIndex]).HasFeat((int)Feats.Deathblow))
+                    if (((Unit)UnitList[TargetIndex]).HasFeat((int)NinjaFeat.Shroud_Of_Undeath))
                         if (CurrentMap.rand.Next(20) == 0)
                             DefenseRoll = 999;
 				}

@@ -24,6 +24,19 @@ namespace SOTSF
 		int _TempColorAdjust;
 		bool _Picked;
 
+		public BattlefieldTile(int X, int Y, int Z, int TileID)
+		{
+			TextureID = new int[] {-1, -1, -1, -1, -1, -1, -1, -1};
+			PointList = new Vector3[4];
+			_TileLoc = new Vector3I(X, Y, Z);
+			_HardLoc = Map.TileToHardLoc(_TileLoc);
+			_TileID = TileID;
+			_LocalUnitIndex = -1;
+			_StepScript = "";
+			_DownColor = Color.White;
+			_WallColor = Color.White;
+		}
+
 		/// <summary>
 		/// Refreshes the screen position from the view offset, then decides visibility. Tiles with
 		/// no texture in any of the 8 slots are never visible. Pick points are rebuilt only for

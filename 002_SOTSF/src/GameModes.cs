@@ -165,4 +165,30 @@ namespace SOTSF {
         Stealth = 2,
         Stunned = 3
     }
+
+    // Music ids for SoundManager.SetMusicSong
+    enum AudioIDReference {
+        Ninja_Theme_1 = 0
+    }
+
+    // Kinds of floating text
+    enum TextEventType {
+        Combat = 3
+    }
+
+    /// <summary>
+    /// Facing from one tile toward another, valued as the facing numbers AnimationMaster draws
+    /// (0 back, 2 right, 4 front, 6 left on screen). A step of +X goes right-down on screen and
+    /// +Y left-down.
+    /// </summary>
+    enum DirectionFacing {
+        West = 0,
+        North_West = 1,
+        South = 2,
+        South_East = 3,
+        East = 4,
+        North_East = 5,
+        North = 6,
+        South_West = 7
+    }
 }

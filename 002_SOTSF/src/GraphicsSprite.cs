@@ -27,6 +27,13 @@ namespace SOTSF
 		private ArrayList ColorFaders;
 		private bool _CheckOnScreen;
 
+		public GraphicsSprite()
+		{
+			ColorFaders = new ArrayList();
+			_Scale = new Vector3(1, 1, 1);
+			_DrawColor = System.Drawing.Color.White;
+		}
+
 		/// <summary>
 		/// Draws the item with the appropriate form of editing.
 		/// </summary>

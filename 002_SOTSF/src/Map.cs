@@ -44,6 +44,26 @@ namespace SOTSF
 
 		public Random rand;
 
+		public Map(string MapName, SoundManager Audio)
+		{
+			_UnitList = new ArrayList();
+			DrawList = new ArrayList();
+			UnitStore = new ArrayList();
+			rand = new Random();
+			_SelectedUnitIndex = -1;
+			LoadMap(MapName);
+			SetVisible();
+		}
+
+		/// <summary>
+		/// The one rule from a grid cell to its pixel location: (0,0) is the top corner, +X runs
+		/// right-down and +Y left-down, and each layer stands ZOff higher.
+		/// </summary>
+		public static Vector2 TileToHardLoc(Vector3I Tile)
+		{
+			return new Vector2((Tile.X - Tile.Y) * XOff, (Tile.X + Tile.Y) * YOff - Tile.Z * ZOff);
+		}
+
 		/// <summary>
 		/// Main draw function for the map.  
 		/// </summary>

@@ -19,6 +19,28 @@ namespace SOTSF
 		private bool _Burst = false;
 		private bool _Improved_Burst = false;
 
+		public MoveEvent(Vector3I Start, Vector3I End, int UnitIndex, bool Burst, bool ImprovedBurst)
+		{
+			_StartTile = Start;
+			_EndTile = End;
+			_UnitIndex = UnitIndex;
+			_Burst = Burst;
+			_Improved_Burst = ImprovedBurst;
+			_StartTileCenter = Map.TileToHardLoc(Start);
+			_EndTileCenter = Map.TileToHardLoc(End);
+			SetTileSpeed();
+		}
+
+		/// <summary>
+		/// A step takes one second, half a second when bursting, to cover the tile centres.
+		/// </summary>
+		private void SetTileSpeed()
+		{
+			_SecondsLong = _Burst ? 0.5f : 1.0f;
+			_ChangePerSecond.X = (_EndTileCenter.X - _StartTileCenter.X) / _SecondsLong;
+			_ChangePerSecond.Y = (_EndTileCenter.Y - _StartTileCenter.Y) / _SecondsLong;
+		}
+
 		/// <summary>
 		/// Per-frame step of a move; returns the walk animation cell, or -1 once the move is over
 		/// and the event should be dropped.

@@ -42,6 +42,35 @@ namespace SOTSF
 		private UnitDialog CurrentDialog;
 		private CharacterSheet CurrentSheet;
 
+		/// <summary>
+		/// The interface textures are the GUI and Misc sets. gsButton stays on the continue
+		/// button's texture; the menu draws the other buttons through it by name.
+		/// </summary>
+		public NavBar(Device device)
+		{
+			htInterfaceTexture = new Hashtable();
+			ResourceManager.TextureMaster.LoadGUI(device, htInterfaceTexture, "t3F1 15 pr0p3r1Y");
+			ResourceManager.TextureMaster.LoadMisc(device, htInterfaceTexture, "t3F1 15 pr0p3r1Y");
+
+			gsButton = new GraphicsSprite();
+			gsButton.SetTexture(htInterfaceTexture, "BUTTON_CONTINUE");
+
+			// A dark panel behind the menu's column of buttons.
+			gsBackgroundSquare = new GraphicsSprite();
+			gsBackgroundSquare.SetTexture(htInterfaceTexture, "WHITE_SQUARE");
+			gsBackgroundSquare.SetSize(168, 200);
+			gsBackgroundSquare.MoveTo(92, 0);
+			gsBackgroundSquare.DrawColor = Color.FromArgb(150, Color.Black);
+
+			gsStoryScroll = new GraphicsSprite();
+			gsStoryScroll.SetTexture(htInterfaceTexture, "STORY_SCREEN_A");
+			gsRain = new GraphicsSprite();
+			gsRain.SetTexture(htInterfaceTexture, "RAIN_A_1");
+			iRain = new int[4, 3];
+
+			CurrentDialog = new UnitDialog(htInterfaceTexture);
+		}
+
 		public void Draw(Sprite sprite, float ElapsedTime, Map CurrentMap, Microsoft.DirectX.Direct3D.Font ClientFont, SoundManager Audio)
 		{
 			// _State: 0 main menu, 1 field, 2 dialogue, 3 story scroll, 4 character sheet.

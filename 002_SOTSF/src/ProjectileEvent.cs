@@ -16,6 +16,25 @@ namespace SOTSF
 		private GraphicsSprite gsProjectile;
 		private Vector2 HardLoc;		
 
+		public ProjectileEvent(int Shooter, int Target, int ProjectileClass)
+		{
+			_ShooterIndex = Shooter;
+			_TargetIndex = Target;
+			_ProjectileClass = ProjectileClass;
+			_SecondsLong = 0.5f;
+			gsProjectile = new GraphicsSprite();
+		}
+
+		/// <summary>
+		/// The flight runs from the shooter's spot to the target's over the event's length.
+		/// </summary>
+		private void SetChange(ArrayList UnitList)
+		{
+			Vector2 Target = ((Unit)UnitList[_TargetIndex]).HardLoc;
+			_ChangePerSecond.X = (Target.X - HardLoc.X) / _SecondsLong;
+			_ChangePerSecond.Y = (Target.Y - HardLoc.Y) / _SecondsLong;
+		}
+
 		public void Draw(Sprite sprite, Hashtable htTexture)
 		{			
 			gsProjectile.Draw(sprite, htTexture);

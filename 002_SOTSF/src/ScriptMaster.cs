@@ -19,6 +19,12 @@ namespace SOTSF
 
         int GiveNinjaNextLoad;
 
+        public ScriptMaster()
+        {
+            ExecuteList = new ArrayList();
+            TriggerTile = new Vector3I(-1, -1, -1);
+        }
+
         public void ProcessScript(
             ref Map             CurrentMap,
             ArrayList           MapBackup,
@@ -142,7 +148,7 @@ namespace SOTSF
                         {
                             for (int i = 0; i < CurrentMap.UnitList.Count; i++)
                             {
-                                if (((Unit)CurrentMap.UnitList[i]).Faction == (int)Unit.UnitFaction.PirateBossOne)
+                                if (((Unit)CurrentMap.UnitList[i]).Faction == (int)UnitFaction.Sharkbeard)
                                 {
                                     CurrentMap.FocusOnUnit(i);
                                     break;
@@ -161,7 +167,7 @@ namespace SOTSF
                         {
                             for (int i = 0; i < CurrentMap.UnitList.Count; i++)
                             {
-                                if (((Unit)CurrentMap.UnitList[i]).Faction == (int)Unit.UnitFaction.PirateBossTwo)
+                                if (((Unit)CurrentMap.UnitList[i]).Faction == (int)UnitFaction.Takaliu)
                                 {
                                     CurrentMap.FocusOnUnit(i);
                                     break;
@@ -196,7 +202,7 @@ namespace SOTSF
                         bool IsClose = true;
                         for (int i = 0; i < CurrentMap.UnitList.Count; i++)
                         {
-                            if (((Unit)CurrentMap.UnitList[i]).Faction == (int)Unit.UnitFaction.PlayerNinjas && 
+                            if (((Unit)CurrentMap.UnitList[i]).Faction == (int)UnitFaction.Ninja && 
                                 ((Unit)CurrentMap.UnitList[i]).IsAlive())
                             {
                                 if (World.DistanceBetweenTiles(TriggerTile, ((Unit)CurrentMap.UnitList[i]).Tile) > 4)
@@ -372,7 +378,7 @@ namespace SOTSF
 
                         for (int i = 0; i < CurrentMap.UnitList.Count; i++)
                         {
-                            if (((Unit)CurrentMap.UnitList[i]).Faction == (int)Unit.UnitFaction.PlayerNinjas)
+                            if (((Unit)CurrentMap.UnitList[i]).Faction == (int)UnitFaction.Ninja)
                                 ((Unit)CurrentMap.UnitList[i]).AwardExperience(EXP, TextEvents);
                         }
                     }
@@ -533,18 +539,18 @@ namespace SOTSF
             // A faction outside these cases keeps a plain new Unit.
             switch (iFaction)
             { 
-                case (int)Unit.UnitFaction.PirateArcher:
-                case (int)Unit.UnitFaction.PirateCutter:
-                case (int)Unit.UnitFaction.PirateBrig:
-                case (int)Unit.UnitFaction.PirateFrigate:
+                case (int)UnitFaction.Pirate_A:
+                case (int)UnitFaction.Pirate_B:
+                case (int)UnitFaction.Pirate_C:
+                case (int)UnitFaction.Pirate_E:
                     NewUnit = World.CreateNewPirate(iFaction, iLevel, CurrentMap.rand);
                     break;
-                case (int)Unit.UnitFaction.PirateBossOne:
+                case (int)UnitFaction.Sharkbeard:
                     // Bosses ignore the script level and scale from the party's highest level plus
                     // 7 or 10.
                     NewUnit = World.CreateEndBossOne(CurrentMap.PartyHighLevel() + 7);
                     break;
-                case (int)Unit.UnitFaction.PirateBossTwo:
+                case (int)UnitFaction.Takaliu:
                     NewUnit = World.CreateEndBossTwo(CurrentMap.PartyHighLevel() + 10);
                     break;
             }
@@ -552,9 +558,9 @@ namespace SOTSF
             // Only "WAIT" spawns idle. Any other line, including an empty one, gives an aggressive
             // unit.
             if (strIdle == "WAIT")
-                NewUnit.AIState = (int)Unit.UnitAI.Idle;
+                NewUnit.AIState = (int)UnitAIState.Wait;
             else
-                NewUnit.AIState = (int)Unit.UnitAI.Aggressive;
+                NewUnit.AIState = (int)UnitAIState.Patrol;
 
             NewUnit.Facing = iFace;
             NewUnit.Tile = new Vector3I(iXLoc, iYLoc, 0);

@@ -143,7 +143,7 @@ namespace SOTSF
         {
             for (int i = 0; i < SoundArray.Count; i++)
             {
-                if (((AudioTrack)SoundArray[i]).Name == FileName)
+                if (((AudioTrack)SoundArray[i]).Name == "./Data/Sounds/" + FileName)
                 {
                     ((AudioTrack)SoundArray[i]).Stop();
                     SoundArray.RemoveAt(i);
@@ -221,7 +221,7 @@ namespace SOTSF
         {
             for (int i = 0; i < SoundArray.Count; i++)
             {
-                if (((AudioTrack)SoundArray[i]).Name == FileName)
+                if (((AudioTrack)SoundArray[i]).Name == "./Data/Sounds/" + FileName)
                 {
                     return true;
                 }

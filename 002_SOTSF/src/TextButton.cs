@@ -24,6 +24,18 @@ namespace SOTSF
 
         bool _Disable;
 
+        /// <summary>
+        /// The button is one 500 x 20 line from (X, Y); the text is drawn centred on it and a
+        /// click anywhere on the line picks it.
+        /// </summary>
+        public TextButton(int ButtonID, string Text, int X, int Y)
+        {
+            _ButtonID = ButtonID;
+            _Text = Text;
+            _DrawRect = new System.Drawing.Rectangle(X, Y, 500, 20);
+            _RectLoc = new System.Drawing.Rectangle(X + 250, Y + 10, 250, 10);
+        }
+
         public void DrawText(Microsoft.DirectX.Direct3D.Font ClientFont)
         {
             // Hover is tested again on every draw, so Picked reflects the last frame drawn.

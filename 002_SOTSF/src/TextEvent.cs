@@ -22,6 +22,19 @@ namespace SOTSF
         private Vector2 _MovePerSecond;
         private Vector2 _CurrentLocation;
 
+        /// <summary>
+        /// The text drifts from (X, Y) to (EndX, EndY) and fades from Start to End over Seconds.
+        /// </summary>
+        public TextEvent(string Text, float Seconds, float X, float Y, float EndX, float EndY, Color Start, Color End, int Type)
+        {
+            _Text = Text;
+            _EventLength = Seconds;
+            _CurrentLocation = new Vector2(X, Y);
+            _MovePerSecond = new Vector2((EndX - X) / Seconds, (EndY - Y) / Seconds);
+            _CurrentColor = Start;
+            _Fader = new ColorFader(End, Seconds, true);
+        }
+
         private void Animate(float ElapsedTime)
         {
             if (_Fader != null)

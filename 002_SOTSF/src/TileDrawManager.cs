@@ -47,6 +47,55 @@ namespace SOTSF
 
 		#region methods
 		/// <summary>
+		/// Loads the tile, object and projectile textures and cuts the sheets into frames: ground
+		/// 128 x 39, walls 64 x 140 on a 1024-wide sheet drawn mirrored, objects 128 x 160 and
+		/// large objects 512 x 512.
+		/// </summary>
+		public TileDrawManager(Device device)
+		{
+			htTexture = new Hashtable();
+			LoadTiles(device);
+			GroundRect = Frames(172, 128, 39, 16);
+			WallRect = Frames(16, 64, 140, 16);
+			SmallObjectRect = Frames(192, 128, 160, 16);
+			LargeObjectRect = Frames(16, 512, 512, 4);
+
+			tsGround = NewTileSprite("GROUND", 1);
+			tsWall = NewTileSprite("WALL", -1);
+			tsObject1 = NewTileSprite("OBJECTS_1", 1);
+			tsObject2 = NewTileSprite("OBJECTS_2", 1);
+			tsObject3 = NewTileSprite("OBJECTS_3", 1);
+			tsLargeObject1 = NewTileSprite("LARGE_OBJECTS_1", 1);
+			tsLargeObject2 = NewTileSprite("LARGE_OBJECTS_2", 1);
+			tsBoat1 = NewTileSprite("BOAT_1", 1);
+			tsBoat2 = NewTileSprite("BOAT_2", 1);
+			tsBoat3 = NewTileSprite("BOAT_3", -1);
+			tsBoat4 = NewTileSprite("BOAT_4", -1);
+
+			gsSelect = new GraphicsSprite();
+			gsSelect.SetTexture(htTexture, "SELECT");
+			gsUnitShadow = new GraphicsSprite();
+			gsUnitShadow.SetTexture(htTexture, "UNIT_SHADOW");
+			Animation = new AnimationMaster(device, htTexture);
+		}
+
+		TileSprite NewTileSprite(string TextureName, float XScale)
+		{
+			TileSprite ts = new TileSprite();
+			ts.SetTexture(htTexture, TextureName);
+			ts.ScaleBy(XScale, 1);
+			return ts;
+		}
+
+		static Rectangle[] Frames(int Count, int Width, int Height, int PerRow)
+		{
+			Rectangle[] r = new Rectangle[Count];
+			for(int i = 0; i < Count; i++)
+				r[i] = new Rectangle((i % PerRow) * Width, (i / PerRow) * Height, Width, Height);
+			return r;
+		}
+
+		/// <summary>
 		/// Draws only the ground layer, tinted with DownColor raised by TempColorAdjust on each
 		/// channel. FromArgb throws if a channel leaves 0..255, so the adjustment must keep every
 		/// channel in range.

@@ -25,6 +25,12 @@ namespace SOTSF
 		string _TextureName;
 		#endregion
 
+		public TileSprite()
+		{
+			_Scale = new Vector3(1, 1, 1);
+			_DrawColor = Color.White;
+		}
+
 		#region methods
 		public void DrawScale(Sprite sprite, Hashtable htTexture)
 		{

@@ -95,6 +95,30 @@ namespace SOTSF
 		//Player Stuff
 		private UnitTab CharacterTab;
 		
+		/// <summary>
+		/// Stance and Walk use cells 0-59, below every faction's Hit range. The other animations
+		/// get defaults here, since the Faction setter leaves some of them unset for 4 and 5.
+		/// </summary>
+		public Unit()
+		{
+			arMovePathfind = new ArrayList();
+			arMoveEvent = new ArrayList();
+			KnownFeat = new ArrayList();
+			AttackBuffer = new ArrayList();
+			arProjectile = new ArrayList();
+			Stance = new AnimationEvent(0, 29, 1f);
+			Walk = new AnimationEvent(30, 59, 1f);
+			Hit = new AnimationEvent(0, 29, 0.36f);
+			Dodge = new AnimationEvent(0, 29, 0.66f);
+			Stunned = new AnimationEvent(0, 29, 1f);
+			UnitLevelUp = new AnimationEvent(1000, 1060, 2f);
+			Die = new AnimationEvent(0, 29, 1f);
+			_DeathScript = "";
+			_Status = 1;
+			_TargetIndex = -1;
+			_DeadTimer = 25;
+			_MaxAttackRT = 3;
+		}
 		
 		//methods
 		public void Draw(Sprite sprite, float ElapsedTime, Hashtable htTexture, AnimationMaster Animation, Color DrawColor, Vector2 ViewOffset, ArrayList UnitList, SoundManager Audio)
@@ -1284,6 +1308,11 @@ namespace SOTSF
 		public Vector3I Tile
 		{
 			get { return _Tile; }
+			set
+			{
+				_Tile = value;
+				_HardLoc = Map.TileToHardLoc(value);
+			}
 		}
 		
 		public int Facing
