@@ -419,6 +419,7 @@ namespace SOTSF
 					AnimationFrame = PirateCast.GetNextCell(ElapsedTime);
 					if (PirateCast.IsMiddleCell() && !EffectTriggered) 
 					{
+						EffectTriggered = true;
 						int OrigionalHealth = ((Unit)UnitList[_TargetIndex]).Health;
 						int DamageRoll = World.D8(rand) + 4;
 						int ActualDamage = OrigionalHealth - DamageRoll;
@@ -444,6 +445,13 @@ namespace SOTSF
 		{
 			// A stun closes the middle-cell gate whether it lands or is blocked.
 			EffectTriggered = true;
+			if (((Unit)UnitList[_InitiatorIndex]).Energy < EnergyCost)
+			{
+				Microsoft.DirectX.Vector2 HardLoc = ((Unit)UnitList[_InitiatorIndex]).HardLoc;
+				TextEvents.Add(new TextEvent("Not Enough Energy",3,HardLoc.X+64,HardLoc.Y,HardLoc.X+64, HardLoc.Y - 35,System.Drawing.Color.White,System.Drawing.Color.Turquoise, (int)TextEventType.Combat));
+				return;
+			}
+			((Unit)UnitList[_InitiatorIndex]).Energy -= EnergyCost;
 			Microsoft.DirectX.Vector2 TargetHardLoc = ((Unit)UnitList[TargetIndex]).HardLoc;
 			// Ninja targets are blocked only by Paralysis_Immunity, and other factions only by
 			// Paralysis_Resistance. Either one blocks the stun completely.

@@ -178,7 +178,7 @@ namespace SOTSF
 		private void LoadGame()
 		{
 			if (System.IO.File.Exists("./SaveGame01.TXT")==false)
-			{return;} // If The File Doesn't Exist, Just Return
+			{GameWorld.Load=false; return;} // If The File Doesn't Exist, Just Return
 
 			System.IO.StreamReader TempLoadFile=new System.IO.StreamReader(
 				"./SaveGame01.TXT");

@@ -172,8 +172,21 @@ namespace SOTSF
 			EntityFacing = World.GetFacingBetweenTiles(_StartTile, _EndTile);
 		}
 
+		/// <summary>
+		/// At night a moving unit carries its light: ground tiles within two steps of the end tile
+		/// are brightened by up to 40, kept within 255, and those left behind go dark again.
+		/// </summary>
 		private void SetUnitNightLight(Map CurrentMap)
 		{
+			for (int x = 0; x < CurrentMap.GridWidth; x++)
+				for (int y = 0; y < CurrentMap.GridHeight; y++)
+				{
+					BattlefieldTile Tile = CurrentMap.FieldTile[x, y, 0];
+					if (World.DistanceBetweenTiles(_EndTile, Tile.TileLoc) <= 2)
+						Tile.TempColorAdjust = System.Math.Min(40, 255 - System.Math.Max(Tile.DownColor.R, System.Math.Max(Tile.DownColor.G, Tile.DownColor.B)));
+					else if (World.DistanceBetweenTiles(_StartTile, Tile.TileLoc) <= 2)
+						Tile.TempColorAdjust = 0;
+				}
 		}
 
 		public bool HoldMove

@@ -1126,7 +1126,7 @@ namespace SOTSF
 				TextEvents.Add(new TextEvent("-XP: " + XPAward.ToString(), 3f, _HardLoc.X + 64, _HardLoc.Y, _HardLoc.X + 64, _HardLoc.Y - 10, Color.Red, Color.White, 3));
 				_XP += XPAward;
 				// A loss never takes the unit below its current level; XP is held at level * 500.
-				if(_XP / XPBase <= _Level) //if level drops, set to capped XP, and keep at current level
+				if(_XP < _Level * XPBase) //if level drops, set to capped XP, and keep at current level
 					_XP = (_Level * XPBase);
 			}
 		}
