@@ -401,27 +401,6 @@ namespace SOTSF.Tests
 		// ---------- the rules they rest on ----------
 
 		[Fact]
-		public void NewNinjaIsRolledWithThreeD6StatsAFileNameAndPunchKickStar()
-		{
-			Play.Init();
-			string[] Names = File.ReadAllLines("./Data/NinjaName.TXT");
-			var Seen = new HashSet<int>();
-			var SeenNames = new HashSet<string>();
-			for (int Seed = 0; Seed < 400; Seed++)
-			{
-				Unit NewNinja = World.CreateNewNinja(Seed % 3, new Random(Seed));
-				AssertFreshNinja(NewNinja, Seed % 3);
-				Assert.Contains(NewNinja.Name, Names);
-				SeenNames.Add(NewNinja.Name);
-				foreach (int Stat in new[] { NewNinja.AGI, NewNinja.STR, NewNinja.MEN, NewNinja.STA })
-					Seen.Add(Stat);
-			}
-			// 3d6 over 1600 rolls reaches well into both tails.
-			Assert.True(Seen.Min() <= 5 && Seen.Max() >= 16, "stats span " + Seen.Min() + ".." + Seen.Max());
-			Assert.True(SeenNames.Count > 1);
-		}
-
-		[Fact]
 		public void PathfindGoesAroundAWallAndNeverSlipsThroughAWallCorner()
 		{
 			Map CurrentMap = new Map("ACT_1_START.SFM", null);

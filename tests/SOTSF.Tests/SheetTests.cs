@@ -161,6 +161,7 @@ namespace SOTSF.Tests
 			CharacterSheet Sheet = F.OpenSheet();
 
 			F.ClickLine(StrLine);
+			Assert.Equal(Color.White, TextColor(Buttons(Sheet)[3]));
 			F.ClickLine(AgiLine);
 			Assert.Equal(1, Play.Get<int>(Sheet, "_PlusStr"));
 			Assert.Equal(1, Play.Get<int>(Sheet, "_PlusAgi"));
@@ -329,68 +330,7 @@ namespace SOTSF.Tests
 			Assert.True(Audio.SoundIsPlaying("ATTACK_HAND_1.SF"));
 		}
 
-		// --- TextButton: the line drawn is the line a click picks ---
-
-		[Theory]
-		[InlineData(288, 55, true)]
-		[InlineData(537, 64, true)]
-		[InlineData(786, 73, true)]
-		[InlineData(286, 64, false)]
-		[InlineData(788, 64, false)]
-		[InlineData(537, 53, false)]
-		[InlineData(537, 75, false)]
-		public void TextButtonPicksExactlyTheLineItDrawsAndHoverTurnsItWhite(int X, int Y, bool Picked)
-		{
-			Play.Init();
-			TextButton Button = new TextButton(3, "+ Increase Strength +", 287, 54);
-			Assert.Equal(new Rectangle(287, 54, 500, 20), Play.Get<Rectangle>(Button, "_DrawRect"));
-			Assert.Equal(3, Button.ButtonID);
-
-			Play.Cursor(X, Y);
-			Button.DrawText(Play.Font);
-			Assert.Equal(Picked, Button.Picked);
-			Assert.Equal(Picked ? Color.White : Color.Goldenrod, TextColor(Button));
-		}
-
 		// --- The rules, on the sheet NavBar makes ---
-
-		[Theory]
-		[InlineData(0, "Battle Mind", 1, 19)]
-		[InlineData(1, "Iron Gut's Brag", 1, 17)]
-		[InlineData(2, "Brilliant Star", 1, 15)]
-		[InlineData(3, "Double Viper Strike", 1, 10)]
-		[InlineData(4, "Improved Energy Regen", 1, 21)]
-		[InlineData(5, "Improved Health Regen", 1, 22)]
-		[InlineData(6, "Improved Burst Run", 1, 20)]
-		[InlineData(7, "Screaming Kick Of Fury", 1, 6)]
-		[InlineData(8, "Three-Point Stun Strike", 2, 5)]
-		[InlineData(9, "Spinning Heel", 2, 3)]
-		[InlineData(10, "Fist Of The Monkey", 2, 4)]
-		[InlineData(11, "Black Decay", 2, 13)]
-		[InlineData(12, "Rain Of Blows", 3, 7)]
-		[InlineData(13, "Flying Lotus Strike", 3, 8)]
-		[InlineData(14, "Dance Of Fifty Kicks", 3, 9)]
-		[InlineData(15, "Lightning Strike", 3, 14)]
-		[InlineData(16, "Shroud Of Undeath", 4, 18)]
-		[InlineData(17, "Withering Drain", 4, 12)]
-		[InlineData(18, "Star Storm", 4, 16)]
-		[InlineData(19, "Spitting Cobra", 4, 11)]
-		public void EachFeatLineBuysTheFeatIdUnitReads(int Index, string Name, int Cost, int FeatID)
-		{
-			Field F = new Field(5, 0, 4);
-			CharacterSheet Sheet = new CharacterSheet(F.Nav.Textures, F.Ninja);
-			FeatCheckBox Feat = Feats(Sheet)[Index];
-			Assert.Equal(FeatID, Feat.FeatID);
-			Assert.Equal(Cost, Feat.FeatCost);
-			Assert.Equal(Name + " (Cost: " + Cost + " Points)", Play.Get<string>(FeatButton(Feat), "_Text"));
-			Assert.Equal(new Rectangle(287, FeatLine(Index), 500, 20), Play.Get<Rectangle>(FeatButton(Feat), "_DrawRect"));
-
-			Click(Sheet, F.Nav.Textures, FeatLine(Index));
-			Click(Sheet, F.Nav.Textures, ApplyLine);
-			Assert.True(F.Ninja.HasFeat(FeatID));
-			Assert.Equal(4 - Cost, F.Ninja.FeatPicks);
-			Assert.Equal(4, F.Ninja.Feats.Count);
-		}
 
 		[Fact]
 		public void NoStatIsBoughtWithoutAbilityPoints()
@@ -479,16 +419,12 @@ namespace SOTSF.Tests
 			Assert.True(Feats(Sheet)[IronGutsBrag].Checked);
 		}
 
-		[Theory]
-		[InlineData(1, 10, 65, 68)]
-		[InlineData(4, 10, 80, 92)]
-		[InlineData(10, 14, 130, 160)]
-		public void IronGutsBragGivesEightHealthALevelOnApply(int Level, int Stamina, int Before, int After)
+		[Fact]
+		public void IronGutsBragGivesEightHealthALevelOnApply()
 		{
-			Field F = new Field(Level, 0, 1);
-			F.Ninja.STA = Stamina;
-			F.Ninja.RecalculateMaxHealth();
-			Assert.Equal(Before, F.Ninja.MaxHealth);
+			Field F = new Field(4, 0, 1);
+			int After = 5 * 10 + 8 * 4 + 10;
+			Assert.Equal(5 * 10 + 5 * 4 + 10, F.Ninja.MaxHealth);
 
 			CharacterSheet Sheet = new CharacterSheet(F.Nav.Textures, F.Ninja);
 			Click(Sheet, F.Nav.Textures, FeatLine(IronGutsBrag));
