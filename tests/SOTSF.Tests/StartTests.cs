@@ -14,6 +14,8 @@ namespace SOTSF.Tests
 			Play.Frames(GameClient, 2);
 			Assert.True(File.Exists("./Data/Music/BHURMA.SF"));
 			Assert.Equal(7, Directory.GetFiles("./Data/Music/").Length);
+			SoundManager Audio = Play.Get<SoundManager>(Play.Get<World>(GameClient, "GameWorld"), "Audio");
+			Assert.Equal("./Data/Music/BHURMA.SF", Play.Get<AudioTrack>(Audio, "Music").Name);
 
 			bool Exit = false;
 			GameClient.LeftClick(ref Exit);
