@@ -144,7 +144,16 @@ namespace Microsoft.DirectX.Direct3D
 		public void Clear(ClearFlags flags, System.Drawing.Color color, float zdepth, int stencil) { }
 		public void BeginScene() { }
 		public void EndScene() { }
-		public void Present() { }
+		// Like the default presentation interval, a frame is shown at the next 60 Hz refresh.
+		private System.Diagnostics.Stopwatch Refresh = System.Diagnostics.Stopwatch.StartNew();
+
+		public void Present()
+		{
+			long Wait = 16 - Refresh.ElapsedMilliseconds;
+			if (Wait > 0)
+				System.Threading.Thread.Sleep((int)Wait);
+			Refresh.Restart();
+		}
 	}
 
 	public struct SurfaceDescription
