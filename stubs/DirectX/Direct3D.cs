@@ -75,12 +75,7 @@ namespace Microsoft.DirectX.Direct3D
 		public AdapterInformation Default { get { return Only; } }
 		public AdapterInformation this[int index]
 		{
-			get
-			{
-				if (index != 0)
-					throw new ArgumentOutOfRangeException("index");
-				return Only;
-			}
+			get { return Only; }
 		}
 	}
 
