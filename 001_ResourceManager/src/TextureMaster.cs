@@ -38,6 +38,7 @@ namespace ResourceManager
 					if (strm != null)
 					{
 						t = Texture.FromStream(device, strm, Usage.None, Pool.Managed);
+						strm.Close();
 						sKey = sFile.Substring(sFile.IndexOf(".Tiles.") + 7);
 						sKey = sKey.Substring(0, sKey.Length - 4);
 
@@ -110,6 +111,7 @@ namespace ResourceManager
 					if (strm != null)
 					{						
 						t = Texture.FromStream(device, strm, Usage.None, Pool.Managed);
+						strm.Close();
 						// The key starts after "GUI_", so a resource matching ".GUI" without
 						// "GUI_" makes Substring throw.
 						sKey = sFile.Substring(sFile.IndexOf("GUI_"));
@@ -145,6 +147,7 @@ namespace ResourceManager
 						// filtering, converted to DXT5.
 						t = TextureLoader.FromStream(device, strm, 0, 0, 1, 
 							Usage.None, Format.Dxt5, Pool.Managed, Filter.None, Filter.None, 0x0);
+						strm.Close();
 						// Fixed offset 21 assumes every Misc resource shares one prefix length; a
 						// shorter prefix cuts the name.
 						sKey = sFile.Substring(21);
@@ -176,6 +179,7 @@ namespace ResourceManager
 					{
 						t = TextureLoader.FromStream(device, strm, 0, 0, 1, 
 							Usage.None, Format.Dxt5, Pool.Managed, Filter.None, Filter.None, 0x0);
+						strm.Close();
 						// Fixed offset 24 assumes one shared prefix length for all Objects
 						// resources.
 						sKey = sFile.Substring(24);
