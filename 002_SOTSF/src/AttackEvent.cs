@@ -422,7 +422,7 @@ namespace SOTSF
 						EffectTriggered = true;
 						int OrigionalHealth = ((Unit)UnitList[_TargetIndex]).Health;
 						int DamageRoll = World.D8(rand) + 4;
-						int ActualDamage = OrigionalHealth - DamageRoll;
+						int ActualDamage = DamageRoll;
 						// When the roll meets or exceeds the target's health, the target is left
 						// at -1 and the caster gains only what the target had.
 						if (OrigionalHealth <= DamageRoll)
@@ -430,7 +430,7 @@ namespace SOTSF
 							((Unit)UnitList[_TargetIndex]).Health = -1;
 							ActualDamage = OrigionalHealth;
 						}
-						else ((Unit)UnitList[_TargetIndex]).Health = DamageRoll;
+						else ((Unit)UnitList[_TargetIndex]).Health -= DamageRoll;
 						Microsoft.DirectX.Vector2 HardLoc = ((Unit)UnitList[_TargetIndex]).HardLoc;
 						TextEvents.Add(new TextEvent("Life Drain!(" + ActualDamage.ToString() + ")",3,HardLoc.X,HardLoc.Y,HardLoc.X, HardLoc.Y - 25,System.Drawing.Color.White,System.Drawing.Color.Blue, (int)TextEventType.Combat));
 						((Unit)UnitList[_InitiatorIndex]).Health += ActualDamage;

@@ -309,7 +309,7 @@ public Base()
 				if(!((TextEvent)GameClient.TextEvents[i]).Draw(ElapsedTime, ClientFont,GameClient.ViewOffset))
 				{
 					// Stop drawing this text.
-					GameClient.TextEvents.RemoveAt(i);
+					GameClient.TextEvents.RemoveAt(i--);
 				}
 			}
 		}

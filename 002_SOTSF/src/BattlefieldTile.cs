@@ -340,7 +340,7 @@ namespace SOTSF
 		public void AdjustWallColor(int RAdjust, int GAdjust, int BAdjust)
 		{
 			int R, G, B;
-			R = _DownColor.R + RAdjust; G = _DownColor.G + GAdjust; B = _DownColor.B + BAdjust;
+			R = _WallColor.R + RAdjust; G = _WallColor.G + GAdjust; B = _WallColor.B + BAdjust;
 
 			if (R > 255)
 				R = 255;

@@ -164,10 +164,13 @@ namespace SOTSF
 			// Only the width and height come from the texture; the rectangle's X and Y are kept.
 			_TextureRect.Width=SetSurface.Description.Width;
 			_TextureRect.Height=SetSurface.Description.Height;
+			SetSurface.Dispose();
 			FindCenter();
 
 			/*** Set Item Size Attributes ***/
+			// The current scale carries over to the new texture, as Draw applies it.
 			_DrawRect=(System.Drawing.RectangleF)_TextureRect;
+			_DrawRect.Width*=_Scale.X;	_DrawRect.Height*=_Scale.Y;
 
 			_TextureName=TextureName; // Set this to old texture's name.
 			// A new texture puts the top-left corner at 0,0. For example, a 64x32 texture gives a
@@ -347,12 +350,9 @@ namespace SOTSF
 		/// <param name="NewHeight">New height of item.</param>
 		public void SetSize(float NewWidth,float NewHeight)
 		{
-			// Reset Back To Normal Scale
-			_DrawRect=(System.Drawing.RectangleF)_TextureRect;
-
-			// After the reset, Width is the texture width, so the ratio is relative to the
-			// texture. For example, a 64-wide texture with SetSize(32,…) becomes ScaleBy(0.5,…).
-			ScaleBy(NewWidth/Width,NewHeight/Height);
+			// The ratio is relative to the texture, and ScaleBy keeps the top-left corner. For
+			// example, a 64-wide texture with SetSize(32,…) becomes ScaleBy(0.5,…).
+			ScaleBy(NewWidth/_TextureRect.Width,NewHeight/_TextureRect.Height);
 		} // SetWidth Func
 
 		/// <summary>

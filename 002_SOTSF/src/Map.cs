@@ -402,13 +402,13 @@ namespace SOTSF
 			{
 				DrawList.Clear();
 				// The first pass walks each anti-diagonal that starts on the left column (x = 0, y
-				// = i) and steps up-right until y drops below zero. This covers every diagonal
+				// = i) and steps up-right until it leaves the grid. This covers every diagonal
 				// that begins on that column.
 				for (i=YTop; i<=YBottom; i++)
 				{
 					y = i;
 					x = 0;
-					while (y>=0)
+					while (y>=0 && x<=XRight)
 					{
 						// The five layers are added from 0 to 4, so within a cell the lower layers
 						// are drawn before the higher ones.
@@ -426,7 +426,7 @@ namespace SOTSF
 				{
 					x = i;
 					y = YBottom;
-					while (x<=XRight)
+					while (x<=XRight && y>=0)
 					{	
 						for (int k=0; k<=4; k++)
 							if (_FieldTile[x,y,k].CheckVisible(_ViewOffset)) DrawList.Add(_FieldTile[x,y,k].TileLoc);

@@ -451,9 +451,8 @@ namespace SOTSF
 					return true;
 				}
 
-				// The load button is hit-tested even when CanLoad hides it.
 				button.MoveTo(LoadButtonLoc);
-				if (button.PickSprite())
+				if (CanLoad && button.PickSprite())
 				{
 					LoadGame = true;					
 					return true;

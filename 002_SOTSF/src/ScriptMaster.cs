@@ -41,16 +41,14 @@ namespace SOTSF
 
             try
             {
-                // The loop keeps going until the file ends or a command returns. ReadLine gives
-                // null at end of file, and null matches no command, so a script without END keeps
-                // looping until an exception lands in the outer catch.
+                // The loop keeps going until END, the end of the file or a command returns.
                 while (srFile != null)
                 {
                     string strRead = srFile.ReadLine();
                     
                     // Closing and nulling the reader here lets the next call open the first script
                     // waiting in ExecuteList.
-                    if (strRead == "END")
+                    if (strRead == "END" || strRead == null)
                     {
                         srFile.Close();
                         srFile = null;
@@ -112,7 +110,7 @@ namespace SOTSF
                             ((Unit)CurrentMap.UnitList[i]).HaltAction();
 
                         int Headshot = -1;
-                        if (CurrentMap.UnitList.Count > iTarget && iTarget < 9)
+                        if (CurrentMap.UnitList.Count > iTarget && iTarget >= 0 && iTarget < 9)
                         {
                             // iTarget < 9 keeps the named-speaker codes 9 to 11 from being read as
                             // list indices.

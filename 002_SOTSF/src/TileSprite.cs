@@ -63,6 +63,7 @@ namespace SOTSF
 				Surface s = ((Texture)htTexture[TextureName]).GetSurfaceLevel(0);
 				_TextureRect.Width = s.Description.Width;
 				_TextureRect.Height = s.Description.Height;
+				s.Dispose();
 				FindCenter();             
 				_DrawRect = _TextureRect;
 				_TextureName = TextureName;

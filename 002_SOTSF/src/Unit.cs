@@ -770,7 +770,8 @@ namespace SOTSF
 					if((int)KnownFeat[a] >= 1 && (int)KnownFeat[a] <= 11)
 						arChoices.Add((int)KnownFeat[a]);
 				}
-				NewAttack((int)arChoices[CurrentMap.rand.Next(arChoices.Count)], CurrentMap.UnitList);
+				if(arChoices.Count > 0)
+					NewAttack((int)arChoices[CurrentMap.rand.Next(arChoices.Count)], CurrentMap.UnitList);
 				
 				//maybe use special melee, 1 in 25 chance
 				if(CurrentMap.rand.Next(25) == 0)
@@ -1176,10 +1177,9 @@ namespace SOTSF
 		
 		public void SetAsFocus(ref Vector2 ViewOffset)
 		{
-			// Offsets the view by the unit position plus fixed screen offsets (512, 384, minus
-			// 64).
-			ViewOffset.X = _HardLoc.X + ViewOffset.X - 64 + 512;
-			ViewOffset.Y = _HardLoc.Y + ViewOffset.Y - 64 + 384;
+			// Centres the unit's 128x128 cell on the 1024x768 screen, as Map.FocusOn does.
+			ViewOffset.X = 512 - _HardLoc.X - 64;
+			ViewOffset.Y = 384 - _HardLoc.Y - 64;
 		}
 		
 		public bool CanGiveAction()

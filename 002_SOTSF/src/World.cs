@@ -265,9 +265,12 @@ namespace SOTSF {
                     u.Faction = (int)UnitFaction.Pirate_E;
                     u.Name = "Bandit";
                     break;
+
+                default:
+                    // Random faction
+                    u.Faction = rand.Next(4);
+                    break;
             }
-            // Random faction
-            u.Faction = rand.Next(4);
 
             // Add basic pirate feats
             u.AddFeat((int)PirateFeat.Melee_Strong);

@@ -156,9 +156,10 @@ namespace Microsoft.DirectX.Direct3D
 		public int Width, Height;
 	}
 
-	public class Surface
+	public class Surface : IDisposable
 	{
 		public SurfaceDescription Description { get; internal set; }
+		public void Dispose() { }
 	}
 
 	public class Texture

@@ -401,6 +401,25 @@ namespace SOTSF.Tests
 		// ---------- the rules they rest on ----------
 
 		[Fact]
+		public void AMapWiderThanItIsTallIsDrawnWhole()
+		{
+			// ACT_1_START's first four rows of each column, as an 8x4 map.
+			string[] Lines = File.ReadAllLines("./Data/Maps/ACT_1_START.SFM");
+			List<string> Wide = Lines.Take(7).ToList();
+			Wide[2] = "4";
+			for (int k = 0; k < 5; k++)
+				for (int c = 0; c < 8; c++)
+					for (int d = 0; d < 4; d++)
+						Wide.AddRange(Lines.Skip(7 + ((k * 8 + c) * 8 + d) * 10).Take(10));
+			File.WriteAllLines("./Data/Maps/H5_WIDE.SFM", Wide);
+			Map CurrentMap = new Map("H5_WIDE.SFM", null);
+			File.Delete("./Data/Maps/H5_WIDE.SFM");
+
+			CurrentMap.FocusOn(SOTSF.Map.TileToHardLoc(T(4, 2)));
+			Assert.Equal(32, Play.Get<ArrayList>(CurrentMap, "DrawList").Cast<Vector3I>().Count(t => t.Z == 0));
+		}
+
+		[Fact]
 		public void PathfindGoesAroundAWallAndNeverSlipsThroughAWallCorner()
 		{
 			Map CurrentMap = new Map("ACT_1_START.SFM", null);

@@ -564,6 +564,8 @@ namespace SOTSF.Tests
 			Hero.AddFeat(16);
 			Hero.AddFeat(15);
 			Assert.Equal(new HashSet<int> { 16, 15 }, Choices(Hero, CurrentMap, 2));
+			Hero.Feats = new ArrayList { 0 };                    // a star alone: nothing to throw in reach
+			Assert.Empty(Choices(Hero, CurrentMap, 1));
 		}
 
 		[Fact]
@@ -598,9 +600,10 @@ namespace SOTSF.Tests
 			Assert.Equal(0, Hero.Energy);
 			Assert.Contains("Energy Drain!(100)", Said(Texts));
 			Strike(CurrentMap, Boss, 0, 9);
-			Assert.InRange(Hero.Health, 5, 12);
-			Assert.Equal(BossHealth + 110 - Hero.Health, Boss.Health);
-			Assert.Contains("Life Drain!(" + (110 - Hero.Health) + ")", Said(Texts));
+			int Drained = 110 - Hero.Health;                   // the d8+4 roll leaves the target and feeds the boss
+			Assert.InRange(Drained, 5, 12);
+			Assert.Equal(BossHealth + Drained, Boss.Health);
+			Assert.Contains("Life Drain!(" + Drained + ")", Said(Texts));
 			Calm.TargetIndex = 2;
 			Calm.AttackRT = 10;
 			int Count = Texts.Count;

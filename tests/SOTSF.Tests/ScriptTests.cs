@@ -374,11 +374,13 @@ namespace SOTSF.Tests
 			Continue();
 			Run("H5_SPEAK", "SPAWN", "0", "2", "5", "2", "0", "", "", "WAIT", "SPAWN", "4", "AVG", "6", "6", "0", "", "", "WAIT",
 				"SPAWN", "5", "AVG", "6", "2", "0", "", "", "WAIT", "TALK", "Two.", "2", "TALK", "One.", "1",
-				"TALK", "Arr.", "3", "TALK", "Mine.", "9", "TALK", "Dark.", "10", "TALK", "Brother.", "11", "TALK", "Nobody.", "12", "END");
+				"TALK", "Arr.", "3", "TALK", "Mine.", "9", "TALK", "Dark.", "10", "TALK", "Brother.", "11", "TALK", "Nobody.", "12",
+				"TALK", "No one.", "-1", "END");
 			object[][] Expect = {
 				new object[] { 2, "& Ninja 2 &\nTwo." }, new object[] { 1, "& Ninja 1 &\nOne." },
 				new object[] { 3 + U(3).Faction, "& " + U(3).Name + " &\nArr." }, new object[] { 7, "& Captain Sharkbeard &\nMine." },
-				new object[] { 8, "& The Dark One &\nDark." }, new object[] { 9, "& Takaliu &\nBrother." }, new object[] { -1, "Nobody." } };
+				new object[] { 8, "& The Dark One &\nDark." }, new object[] { 9, "& Takaliu &\nBrother." }, new object[] { -1, "Nobody." },
+				new object[] { -1, "No one." } };
 			foreach (object[] e in Expect)
 			{
 				Assert.Equal(2, State);
@@ -471,7 +473,7 @@ namespace SOTSF.Tests
 			{
 				Assert.Equal(i, U(i).UnitIndex);
 				Assert.Equal(i, CurrentMap.FieldTile[Where[i - 3][0], Where[i - 3][1], 0].LocalUnitIndex);
-				Assert.True(U(i).Faction >= 0 && U(i).Faction <= 5);
+				Assert.Equal(new[] { 1, 0, 2, 3, 0, 0, 4, 5 }[i - 3], U(i).Faction);
 			}
 			Assert.Equal(new Vector3I(5, 2, 0), U(3).Tile);
 			Assert.Equal(3, U(3).Facing);
@@ -513,6 +515,12 @@ namespace SOTSF.Tests
 			Assert.Equal(new[] { 750, 1750 }, new[] { U(0).XP, U(1).XP });   // 100, END, then H5_NEXT's 50
 			Frames(5);
 			Assert.Equal(750, U(0).XP);                          // nothing after END runs
+
+			// a script that runs out without END ends there, and the next one runs
+			File.WriteAllLines("./Data/Scripts/H5_OPEN.SFS", new[] { "GIVE XP", "10" });
+			Script.Execute("H5_OPEN.SFS");
+			Assert.True(System.Threading.Tasks.Task.Run(() => { Run("H5_AFTER", "GIVE XP", "20", "END"); Frames(2); }).Wait(10000));
+			Assert.Equal(780, U(0).XP);
 
 			// a pirate gets no XP
 			Run("H5_PIRATE", "SPAWN", "0", "1", "6", "6", "0", "", "", "WAIT", "GIVE XP", "400", "PAUSE", "END");
