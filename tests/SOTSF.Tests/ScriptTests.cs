@@ -519,7 +519,9 @@ namespace SOTSF.Tests
 			// a script that runs out without END ends there, and the next one runs
 			File.WriteAllLines("./Data/Scripts/H5_OPEN.SFS", new[] { "GIVE XP", "10" });
 			Script.Execute("H5_OPEN.SFS");
-			Assert.True(System.Threading.Tasks.Task.Run(() => { Run("H5_AFTER", "GIVE XP", "20", "END"); Frames(2); }).Wait(10000));
+			System.Threading.Thread Frame = new System.Threading.Thread(() => { Run("H5_AFTER", "GIVE XP", "20", "END"); Frames(2); }) { IsBackground = true };
+			Frame.Start();
+			Assert.True(Frame.Join(10000));
 			Assert.Equal(780, U(0).XP);
 
 			// a pirate gets no XP
