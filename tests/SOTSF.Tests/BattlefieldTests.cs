@@ -420,6 +420,18 @@ namespace SOTSF.Tests
 		}
 
 		[Fact]
+		public void NinjaCellsTakeTheirSheetBy256()
+		{
+			// Cell 255 is the last of sheet -0: drawing it asks for that sheet, and a missing sheet is loaded again.
+			TileDrawManager TileDraw = new TileDrawManager(Play.Device);
+			AnimationMaster Animation = Play.Get<AnimationMaster>(TileDraw, "Animation");
+			Animation.LoadAnimation(Ninja);
+			TileDraw.Textures.Remove("ANIM_NINJA_F-0");
+			Animation.Draw(Play.Sprite, System.Drawing.Color.White, 255, 4, Ninja, new Vector2(), new Vector2());
+			Assert.True(TileDraw.Textures.ContainsKey("ANIM_NINJA_F-0"));
+		}
+
+		[Fact]
 		public void PathfindGoesAroundAWallAndNeverSlipsThroughAWallCorner()
 		{
 			Map CurrentMap = new Map("ACT_1_START.SFM", null);
