@@ -453,8 +453,8 @@ namespace SOTSF
 			}
 			((Unit)UnitList[_InitiatorIndex]).Energy -= EnergyCost;
 			Microsoft.DirectX.Vector2 TargetHardLoc = ((Unit)UnitList[TargetIndex]).HardLoc;
-			// Ninja targets are blocked only by Paralysis_Immunity, and other factions only by
-			// Paralysis_Resistance. Either one blocks the stun completely.
+			// Ninja targets are blocked only by Battle_Mind, and other factions only by
+			// StunImmune. Either one blocks the stun completely.
 			if (((((Unit)UnitList[TargetIndex]).Faction == 6) && (((Unit)UnitList[TargetIndex]).HasFeat((int)NinjaFeat.Battle_Mind))) 
 				|| ((((Unit)UnitList[TargetIndex]).Faction != 6) && (((Unit)UnitList[TargetIndex]).HasFeat((int)PirateFeat.StunImmune))))
 			{
@@ -478,7 +478,7 @@ namespace SOTSF
 				int DefenseRoll = ((Unit)UnitList[TargetIndex]).Level + DefenseStat + 5;
 				if (((Unit)UnitList[TargetIndex]).Faction == 6)
 				{
-                    // For a ninja target with Deathblow, there is a 1 in 20 chance the defense
+                    // For a ninja target with Shroud_Of_Undeath, there is a 1 in 20 chance the defense
                     // becomes 999, which no attack roll here can beat.
                     if (((Unit)UnitList[TargetIndex]).HasFeat((int)NinjaFeat.Shroud_Of_Undeath))
                         if (CurrentMap.rand.Next(20) == 0)

@@ -13,7 +13,7 @@ namespace SOTSF
 
 			_Seconds=SecondsOfFade;
 			_StartingSeconds=SecondsOfFade;
-		} // FadeInfo Constructor
+		} // ColorFader Constructor
 
 		/// <summary>
 		/// Calculates New Color To Be Drawn 

@@ -46,7 +46,10 @@ namespace SOTSF {
         Boss_Power_3 = 8,
 
         // Boss Power Fourth
-        Boss_Power_4 = 9
+        Boss_Power_4 = 9,
+
+        // Given by SPAWN SPECIAL; no NinjaFeat shares its id
+        Fearmonger = 23
     }
 
     // Constants for Feats
@@ -169,6 +172,20 @@ namespace SOTSF {
     // Music ids for SoundManager.SetMusicSong
     enum AudioIDReference {
         Ninja_Theme_1 = 0
+    }
+
+    // Portraits that UnitDialog.NewDialog draws, named by their textures
+    enum PortraitID {
+        Ninja_1 = 0,
+        Ninja_2 = 1,
+        Ninja_3 = 2,
+        Pirate_A = 3,
+        Pirate_B = 4,
+        Pirate_C = 5,
+        Pirate_E = 6,
+        Sharkbeard = 7,
+        Takaliu_A = 8,
+        Takaliu_B = 9
     }
 
     // Kinds of floating text

@@ -138,7 +138,7 @@ namespace SOTSF
 			ColorFaders.Add(new ColorFader(EndColor,Seconds,DeleteWhenDone));
 		}
 		/// <summary>
-		/// Removes All Colors FadeInfo From Object
+		/// Removes All ColorFaders From Object
 		/// </summary>
 		public void ClearColorFader()
 		{

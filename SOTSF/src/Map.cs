@@ -591,18 +591,18 @@ namespace SOTSF
 		{
 			try
 			{
-				int Cnt=0, Avg=0;
+				int Cnt=0, LevelSum=0;
 				for (int k=0; k<_UnitList.Count; k++)
 				{
 					if (((Unit)_UnitList[k]).Faction == 6) 
 					{
 						Cnt++;
-						Avg += ((Unit)_UnitList[k]).Level;
+						LevelSum += ((Unit)_UnitList[k]).Level;
 					}
 				}
 				// Integer division truncates. Example: levels 3, 4 and 4 give 11 / 3 = 3. With no
 				// party members the result is 0.
-				if (Cnt>0) return Avg/Cnt;
+				if (Cnt>0) return LevelSum/Cnt;
 			}
 			catch
 			{

@@ -258,14 +258,14 @@ namespace SOTSF
 				int step = 256;
 
 				int iOld, thisX, thisY;
-				// The loop variables are swapped: y runs across 1024 screen pixels and x down 768,
-				// in 256-pixel tiles, giving a 4 x 3 grid with iRain indexed [column, row].
-				for (int y = 0; y < 1024; y += step)
+				// The 256-pixel tiles give a 4 x 3 grid over the screen, with iRain indexed
+				// [column, row].
+				for (int x = 0; x < Base.ScreenWidth; x += step)
 				{
-					for (int x = 0; x < 768; x += step)
+					for (int y = 0; y < Base.ScreenHeight; y += step)
 					{
-						thisX = y / 256;
-						thisY = x / 256;
+						thisX = x / step;
+						thisY = y / step;
 						// Every 0.09 seconds each tile gets a new frame from 1 to 4, always
 						// different from its last, so the rain visibly moves.
 						if (TotalTime >= 0.09f)
@@ -277,8 +277,8 @@ namespace SOTSF
 							}
 						}
 						
-						gsRain.MoveTo((float)y, (float)x);
-						gsRain.Draw(sprite, htInterfaceTexture, (sRain + iRain[thisX, thisY].ToString()));
+						gsRain.MoveTo(x, y);
+						gsRain.Draw(sprite, htInterfaceTexture, sRain + iRain[thisX, thisY].ToString());
 					}
 				}
 

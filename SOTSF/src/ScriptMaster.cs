@@ -76,19 +76,19 @@ namespace SOTSF
                         switch (Convert.ToInt32(srFile.ReadLine()))
                         { 
                             case 1:
-                                NewUnit.AddFeat((int)AbilityMasterList.AbilityNameIndex.Fearmonger);
+                                NewUnit.AddFeat((int)PirateFeat.Fearmonger);
                                 break;
 
                             case 2:
-                                NewUnit.AddFeat((int)AbilityMasterList.AbilityNameIndex.Fearmonger);
+                                NewUnit.AddFeat((int)PirateFeat.Fearmonger);
                                 break;
 
                             case 3:
-                                NewUnit.AddFeat((int)AbilityMasterList.AbilityNameIndex.Fearmonger);
+                                NewUnit.AddFeat((int)PirateFeat.Fearmonger);
                                 break;
 
                             case 4:
-                                NewUnit.AddFeat((int)AbilityMasterList.AbilityNameIndex.Fearmonger);
+                                NewUnit.AddFeat((int)PirateFeat.Fearmonger);
                                 break;
                         }
 
@@ -125,16 +125,16 @@ namespace SOTSF
                                 switch (((Unit)CurrentMap.UnitList[iTarget]).Faction)
                                 {
                                     case 0:
-                                        Headshot = (int)BoardMaster.GlyphImageID.PirateArcher;
+                                        Headshot = (int)PortraitID.Pirate_A;
                                         break;
                                     case 1:
-                                        Headshot = (int)BoardMaster.GlyphImageID.TempestNinja;
+                                        Headshot = (int)PortraitID.Pirate_B;
                                         break;
                                     case 2:
-                                        Headshot = (int)BoardMaster.GlyphImageID.FrigateNinja;
+                                        Headshot = (int)PortraitID.Pirate_C;
                                         break;
                                     case 3:
-                                        Headshot = (int)BoardMaster.GlyphImageID.PirateHunterNinja;
+                                        Headshot = (int)PortraitID.Pirate_E;
                                         break;
                                 }
                             }
@@ -153,12 +153,12 @@ namespace SOTSF
                                 }
                             }
 
-                            Headshot = (int)BoardMaster.GlyphImageID.SharkBeard;
+                            Headshot = (int)PortraitID.Sharkbeard;
                             strLine = "& Captain Sharkbeard &\n" + strLine;
                         }
                         else if (iTarget == 10)
                         {
-                            Headshot = (int)BoardMaster.GlyphImageID.TheDarkOne;
+                            Headshot = (int)PortraitID.Takaliu_A;
                             strLine = "& The Dark One &\n" + strLine;
                         }
                         else if (iTarget == 11)
@@ -172,7 +172,7 @@ namespace SOTSF
                                 }
                             }
 
-                            Headshot = (int)BoardMaster.GlyphImageID.TakaliuBro;
+                            Headshot = (int)PortraitID.Takaliu_B;
                             strLine = "& Takaliu &\n" + strLine;
                         }
                         

@@ -747,7 +747,7 @@ namespace SOTSF
 		}
 		
 		/// <summary>
-		/// Player units in melee pick a known feat with ID 1..11. Within 10 tiles (XPBase / 50)
+		/// Player units in melee pick a known feat with ID 1..11. Within 10 tiles
 		/// they use feat 16 if known, otherwise attack 0. Farther than that, they do nothing.
 		/// </summary>
 		public void DecidePlayerCombatAction(Map CurrentMap)
@@ -794,7 +794,7 @@ namespace SOTSF
 					}
 				}
 			}//else if in last ranged attack distance
-			else if(Distance <= XPBase / 50)
+			else if(Distance <= 10)
 			{
 				//look for quick off-balance strike
 				if(HasFeat(16))
@@ -834,12 +834,12 @@ namespace SOTSF
 		}
 		
 		/// <summary>
-		/// Picks the closest living enemy by pixel distance within XPBase (500), sets TargetIndex,
+		/// Picks the closest living enemy by pixel distance within 500, sets TargetIndex,
 		/// and decides an action. It returns the new index, or -1 if none.
 		/// </summary>
 		public int FindCombatTarget(Map CurrentMap)
 		{
-			int VisibleRange = XPBase;
+			int VisibleRange = 500;
 			int ClosestTarget = -1;
 			float ClosestDistance = 999;
 			

@@ -115,60 +115,60 @@ namespace SOTSF {
                 gsPortrait = new GraphicsSprite();
 
                 switch (AvatarID) {
-                    case 0:
+                    case (int)PortraitID.Ninja_1:
                         // Ninja 1
                         gsPortrait.SetTexture(htTexture, "PORTRAIT_NINJA_1");
                         _TextColor = Color.FromArgb(252, 255, 216);
                         break;
 
-                    case 1:
+                    case (int)PortraitID.Ninja_2:
                         // Ninja 2
                         gsPortrait.SetTexture(htTexture, "PORTRAIT_NINJA_2");
                         _TextColor = Color.FromArgb(252, 255, 216);
                         break;
 
-                    case 2:
+                    case (int)PortraitID.Ninja_3:
                         // Ninja 3
                         gsPortrait.SetTexture(htTexture, "PORTRAIT_NINJA_3");
                         _TextColor = Color.FromArgb(252, 255, 216);
                         break;
 
-                    case 3:
+                    case (int)PortraitID.Pirate_A:
                         // Pirate A
                         gsPortrait.SetTexture(htTexture, "PORTRAIT_PIRATE_A");
                         _TextColor = Color.FromArgb(255, 180, 0);
                         break;
 
-                    case 4:
+                    case (int)PortraitID.Pirate_B:
                         // Pirate B
                         gsPortrait.SetTexture(htTexture, "PORTRAIT_PIRATE_B");
                         _TextColor = Color.FromArgb(255, 180, 0);
                         break;
 
-                    case 5:
+                    case (int)PortraitID.Pirate_C:
                         // Pirate C
                         gsPortrait.SetTexture(htTexture, "PORTRAIT_PIRATE_C");
                         _TextColor = Color.FromArgb(255, 180, 0);
                         break;
 
-                    case 6:
+                    case (int)PortraitID.Pirate_E:
                         // Pirate E
                         gsPortrait.SetTexture(htTexture, "PORTRAIT_PIRATE_E");
                         _TextColor = Color.FromArgb(255, 180, 0);
                         break;
 
-                    case 7:
+                    case (int)PortraitID.Sharkbeard:
                         // Portrait Sharkbeard
                         gsPortrait.SetTexture(htTexture, "PORTRAIT_SHARKBEARD");
                         _TextColor = Color.FromArgb(113, 0, 185);
                         break;
 
-                    case 8:
+                    case (int)PortraitID.Takaliu_A:
                         gsPortrait.SetTexture(htTexture, "PORTRAIT_TAKALIU_A");
                         _TextColor = Color.FromArgb(78, 78, 78);
                         break;
 
-                    case 9:
+                    case (int)PortraitID.Takaliu_B:
                         gsPortrait.SetTexture(htTexture, "PORTRAIT_TAKALIU_B");
                         _TextColor = Color.Red;
                         break;

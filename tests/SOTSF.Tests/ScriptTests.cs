@@ -483,10 +483,10 @@ namespace SOTSF.Tests
 			Assert.Equal(new[] { 1, 0, 0, 1 }, new[] { U(3).AIState, U(4).AIState, U(5).AIState, U(6).AIState });
 			Assert.Equal("Captain Hook", U(7).Name);
 			Assert.Equal(2, U(7).Level);                       // not a number: the average
-			Assert.True(U(7).HasFeat((int)AbilityMasterList.AbilityNameIndex.Fearmonger));
+			Assert.True(U(7).HasFeat(23));                        // Fearmonger
 			Assert.Equal("Mate", U(8).Name);
 			Assert.Equal(3, U(8).Level);
-			Assert.False(U(8).HasFeat((int)AbilityMasterList.AbilityNameIndex.Fearmonger));
+			Assert.False(U(8).HasFeat(23));
 			Assert.Equal(new[] { 4, 11 }, new[] { U(9).Faction, U(9).Level });      // Sharkbeard: high + 7
 			Assert.Equal(new[] { 5, 14 }, new[] { U(10).Faction, U(10).Level });    // Takaliu: high + 10
 			Assert.Equal(1, State);
