@@ -163,9 +163,8 @@ namespace SOTSF
         /// </summary>
         public void LoadAnimation(int Faction)
         {
-            string TextureGroup = "";
+            string TextureGroup = FactionSet(Faction);
             string TextureName = "";
-            TextureGroup = FactionSet(Faction);
             // Other factions have five facing sheets. Faction 6 has the level sheet plus three
             // numbered sheets per facing.
             if (Faction != 6)

@@ -134,8 +134,7 @@ public Base()
 			presentParams.SwapEffect = SwapEffect.Discard;
 			// The back buffer takes the adapter's current display format at the fixed 1024x768
 			// size.
-			Format adapterFormat = Manager.Adapters[0].CurrentDisplayMode.Format;
-			presentParams.BackBufferFormat = adapterFormat;
+			presentParams.BackBufferFormat = Manager.Adapters[0].CurrentDisplayMode.Format;
 			presentParams.BackBufferCount = 1;
 			presentParams.BackBufferWidth = Base.ScreenWidth;
 			presentParams.BackBufferHeight = Base.ScreenHeight;
@@ -286,7 +285,7 @@ public Base()
 		{
 			// Increment main loop iterators.	
 			ElapsedTime = DXUtil.Timer(DirectXTimer.GetElapsedTime);
-			TotalElapsed += (ElapsedTime);
+			TotalElapsed += ElapsedTime;
 			++TotalFrames;
 
 			// If we've passed a second, update frames per second.

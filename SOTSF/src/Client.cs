@@ -189,7 +189,7 @@ namespace SOTSF
 				// Header layout: title, map name, blank line, pool label, unit count, star line.
 				string LoadMap=TempLoadFile.ReadLine();
 				TempLoadFile.ReadLine();
-				TempLoadFile.ReadLine();;
+				TempLoadFile.ReadLine();
 				// A line that is not a number throws. The throw is caught, GameWorld.LoadGame is
 				// never reached, and the partly built pool is discarded.
 				int PoolUnitTotal=Convert.ToInt32(TempLoadFile.ReadLine());

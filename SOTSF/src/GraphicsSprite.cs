@@ -187,16 +187,16 @@ namespace SOTSF
 		{
 			// The comparisons are strict, so a cursor exactly on an edge does not pick the sprite.
 			if (System.Windows.Forms.Cursor.Position.X>
-				((float)_Position.X)-Width/2)
+				_Position.X-Width/2)
 			{
 				if (System.Windows.Forms.Cursor.Position.X<
-					((float)_Position.X)+Width/2)
+					_Position.X+Width/2)
 				{
 					if (System.Windows.Forms.Cursor.Position.Y>
-						((float)_Position.Y)-Height/2)
+						_Position.Y-Height/2)
 					{
 						if (System.Windows.Forms.Cursor.Position.Y<
-							((float)_Position.Y)+Height/2)
+							_Position.Y+Height/2)
 						{return true;} // Cursor Is Pointing At Object
 					} // YAtMin && YAtMax
 				} // XAtMax
@@ -330,7 +330,7 @@ namespace SOTSF
 		/// </summary>
 		/// <param name="MoveVector">Vector2 position to position Sprite.</param>
 		public void MoveTo(Microsoft.DirectX.Vector2 MoveVector)
-		{X=(float)MoveVector.X; Y=(float)MoveVector.Y;}
+		{X=MoveVector.X; Y=MoveVector.Y;}
 
 		/// <summary>
 		/// Used to move the object from its current position.

@@ -291,9 +291,9 @@ namespace SOTSF
 
 		public void ShowStoryScroll(string FileName, Map CurrentMap, bool CenterText)
 		{
-			if (!File.Exists(("./Data/" + FileName)))
+			if (!File.Exists("./Data/" + FileName))
 			{
-				_StoryText = (FileName + " story file not found!");
+				_StoryText = FileName + " story file not found!";
 			}
 			else
 			{
@@ -389,7 +389,7 @@ namespace SOTSF
 					{
 						if (((Unit)CurrentMap.UnitList[i]).LeftClickTab(CurrentMap))
 						{
-							CurrentSheet = new CharacterSheet(htInterfaceTexture, ((Unit)CurrentMap.UnitList[i]));
+							CurrentSheet = new CharacterSheet(htInterfaceTexture, (Unit)CurrentMap.UnitList[i]);
 							_State = 4;
 							CurrentMap.Pause = true;
 							return true;

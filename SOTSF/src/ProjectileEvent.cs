@@ -99,8 +99,7 @@ namespace SOTSF
 			if (!PastMidpoint && (_SecondsPast >= (_SecondsLong / 2)))
 			{
 				PastMidpoint = true;
-				Unit UnitTarget = (Unit)UnitList[_TargetIndex];
-				UnitTarget.AddProjectile(this);
+				((Unit)UnitList[_TargetIndex]).AddProjectile(this);
 				return false;
 			}
 

@@ -323,9 +323,7 @@ namespace SOTSF
                     }
                     else if (strRead == "SOUND")
                     {
-                        string strLine = srFile.ReadLine();
-
-                        Audio.PlaySound(strLine, false);
+                        Audio.PlaySound(srFile.ReadLine(), false);
                     }
                     else if (strRead == "DUNGEON")
                     {

@@ -35,7 +35,7 @@ namespace SOTSF {
             // Anchors the 150-pixel bar to the bottom of a 1024x768 screen, so its top edge is at
             // Y = 618.
             gsBackground.MoveTo(0, 768 - gsBackground.Height);
-            gsBackground.DrawColor = Color.FromArgb((byte)155, Color.Black);
+            gsBackground.DrawColor = Color.FromArgb(155, Color.Black);
         }
 
         // Draw

@@ -65,12 +65,12 @@ namespace SOTSF {
             try {
                 // Set Background Status
                 if (CurrentMap.SelectedUnit == _UnitIndex) {
-                    gsBackground.DrawColor = Color.FromArgb((byte)120, Color.FromArgb(100, 100, 100));
+                    gsBackground.DrawColor = Color.FromArgb(120, Color.FromArgb(100, 100, 100));
                 } else if (((Unit)CurrentMap.UnitList[_UnitIndex]).IsPicked(CurrentMap)) {
                     CurrentMap.HighlightUnit(_UnitIndex);
-                    gsBackground.DrawColor = Color.FromArgb((byte)120, Color.FromArgb(50, 50, 50));
+                    gsBackground.DrawColor = Color.FromArgb(120, Color.FromArgb(50, 50, 50));
                 } else {
-                    gsBackground.DrawColor = Color.FromArgb((byte)120, Color.FromArgb(0, 0, 0));
+                    gsBackground.DrawColor = Color.FromArgb(120, Color.FromArgb(0, 0, 0));
                 }
 
                 // Player Health/Energy color
@@ -99,7 +99,7 @@ namespace SOTSF {
                 }
                 if (_EGreenAdjust > 0) {
                     --_EGreenAdjust;
-                    gsEBar.DrawColor = Color.FromArgb((byte)0, (byte)(155 + _EGreenAdjust), 0);
+                    gsEBar.DrawColor = Color.FromArgb(0, (byte)(155 + _EGreenAdjust), 0);
                 }        
 
                 // Move Everything to right place

@@ -95,12 +95,12 @@ namespace Microsoft.DirectX.Direct3D
 		public bool Enabled;
 	}
 
-	public class Sampler
+	public class SamplerStateManager
 	{
 		public TextureFilter MinFilter, MagFilter;
 	}
 
-	public class RenderStates
+	public class RenderStateManager
 	{
 		public bool Lighting;
 		public System.Drawing.Color Ambient;
@@ -127,9 +127,9 @@ namespace Microsoft.DirectX.Direct3D
 	{
 		public event EventHandler DeviceReset;
 
-		public RenderStates RenderState { get; } = new RenderStates();
+		public RenderStateManager RenderState { get; } = new RenderStateManager();
 		public StateCollection<Light> Lights { get; } = new StateCollection<Light>();
-		public StateCollection<Sampler> SamplerState { get; } = new StateCollection<Sampler>();
+		public StateCollection<SamplerStateManager> SamplerState { get; } = new StateCollection<SamplerStateManager>();
 
 		// renderWindow may be null: nothing is ever shown.
 		public Device(int adapter, DeviceType deviceType, System.Windows.Forms.Control renderWindow, CreateFlags behaviorFlags, params PresentParameters[] presentationParameters) { }
