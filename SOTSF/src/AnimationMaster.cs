@@ -53,7 +53,7 @@ namespace SOTSF
                 // Left facings map to the matching right sheets through SetExt, so no separate
                 // left sheets exist.
                 TextureGroup += SetExt(Facing);
-                if(Faction == 6)//Faction #6 holds the value for all customcards and the ranges are big
+                if(Faction == (int)UnitFaction.Ninja)//Faction #6 holds the value for all customcards and the ranges are big
                 {
                     // For faction 6 the cell number also chooses a numbered sheet suffix, and the
                     // cell number is reduced to a position within that sheet.
@@ -133,25 +133,25 @@ namespace SOTSF
             string CellsFaction = "";
             switch (Faction)
             {
-                case 6:
+                case (int)UnitFaction.Ninja:
                     return "ANIM_NINJA";
-                case 0:
+                case (int)UnitFaction.Pirate_A:
                     CellsFaction = "ANIM_PIRATE_A";
                     break;
-                case 1:
+                case (int)UnitFaction.Pirate_B:
                     CellsFaction = "ANIM_PIRATE_B";
                     break;
-                case 2:
+                case (int)UnitFaction.Pirate_C:
                     CellsFaction = "ANIM_PIRATE_C";
                     break;
-                case 3:
+                case (int)UnitFaction.Pirate_E:
                     // Faction 3 maps to sheet E and faction 4 to sheet D.
                     CellsFaction = "ANIM_PIRATE_E";
                     break;
-                case 4:
+                case (int)UnitFaction.Sharkbeard:
                     CellsFaction = "ANIM_PIRATE_D";
                     break;
-                case 5:
+                case (int)UnitFaction.Takaliu:
                     CellsFaction = "ANIM_BOSS";
                     break;
             }
@@ -167,7 +167,7 @@ namespace SOTSF
             string TextureName = "";
             // Other factions have five facing sheets. Faction 6 has the level sheet plus three
             // numbered sheets per facing.
-            if (Faction != 6)
+            if (Faction != (int)UnitFaction.Ninja)
             {
                 // Loaded as DXT5 into the managed pool with no mip chain or filtering. Sizes are
                 // taken from the file.

@@ -57,7 +57,7 @@ namespace SOTSF
 		public int ProcessAttack(float ElapsedTime, ArrayList UnitList, ArrayList TextEvents, SoundManager Audio, Map CurrentMap)
 		{
 			//Get Attack Faction
-			if (((Unit)UnitList[_InitiatorIndex]).Faction == 6)
+			if (((Unit)UnitList[_InitiatorIndex]).Faction == (int)UnitFaction.Ninja)
 				return NinjaAttack(ElapsedTime, UnitList, TextEvents, Audio, CurrentMap);
 			else return PirateAttack(ElapsedTime, UnitList, TextEvents, Audio, CurrentMap);
 		}
@@ -315,7 +315,7 @@ namespace SOTSF
 						WeaponAttackSound(Audio, 0);
 						WeaponAttackSound(Audio, 0.3F);
 						// A faction 0 target gets a third impact sound.
-						if (((Unit)UnitList[_TargetIndex]).Faction == 0)  WeaponAttackSound(Audio, 0.6F);
+						if (((Unit)UnitList[_TargetIndex]).Faction == (int)UnitFaction.Pirate_A)  WeaponAttackSound(Audio, 0.6F);
 					}
 					break;
 				}
@@ -326,9 +326,9 @@ namespace SOTSF
 					{
 						EffectTriggered = true;
 						// Factions 0, 3 and 4 fire bullets, and all others throw daggers.
-						if ((((Unit)UnitList[_InitiatorIndex]).Faction == 0)
-							|| (((Unit)UnitList[_InitiatorIndex]).Faction == 3)
-							|| (((Unit)UnitList[_InitiatorIndex]).Faction == 4))
+						if ((((Unit)UnitList[_InitiatorIndex]).Faction == (int)UnitFaction.Pirate_A)
+							|| (((Unit)UnitList[_InitiatorIndex]).Faction == (int)UnitFaction.Pirate_E)
+							|| (((Unit)UnitList[_InitiatorIndex]).Faction == (int)UnitFaction.Sharkbeard))
 							((Unit)UnitList[_InitiatorIndex]).AddProjectile(new ProjectileEvent(_InitiatorIndex, _TargetIndex, ((int)ProjectileType.Bullet)));
 						else ((Unit)UnitList[_InitiatorIndex]).AddProjectile(new ProjectileEvent(_InitiatorIndex, _TargetIndex, ((int)ProjectileType.Dagger)));
 					}
@@ -376,7 +376,7 @@ namespace SOTSF
 						EffectTriggered = true;
 						for(int i = 0; i < UnitList.Count; i++)
 						{
-							if (((Unit)UnitList[i]).Faction == 6) 
+							if (((Unit)UnitList[i]).Faction == (int)UnitFaction.Ninja) 
 								((Unit)UnitList[i]).StunUnit(12);
 						}
 						HandAttackSound(Audio, 0);
@@ -392,7 +392,7 @@ namespace SOTSF
 						// EffectTriggered on the first of these rolls.
 						for(int i = 0; i < UnitList.Count; i++)
 						{
-							if (((Unit)UnitList[i]).Faction == 6)
+							if (((Unit)UnitList[i]).Faction == (int)UnitFaction.Ninja)
 								BaseAttack(UnitList, TextEvents,  ((Unit)UnitList[i]).AGI, ((Unit)UnitList[_InitiatorIndex]).AGI,World.D20(rand), i, 0, CurrentMap);
 						}
 						HandAttackSound(Audio, 0);
@@ -455,8 +455,8 @@ namespace SOTSF
 			Microsoft.DirectX.Vector2 TargetHardLoc = ((Unit)UnitList[TargetIndex]).HardLoc;
 			// Ninja targets are blocked only by Battle_Mind, and other factions only by
 			// StunImmune. Either one blocks the stun completely.
-			if (((((Unit)UnitList[TargetIndex]).Faction == 6) && (((Unit)UnitList[TargetIndex]).HasFeat((int)NinjaFeat.Battle_Mind))) 
-				|| ((((Unit)UnitList[TargetIndex]).Faction != 6) && (((Unit)UnitList[TargetIndex]).HasFeat((int)PirateFeat.StunImmune))))
+			if (((((Unit)UnitList[TargetIndex]).Faction == (int)UnitFaction.Ninja) && (((Unit)UnitList[TargetIndex]).HasFeat((int)NinjaFeat.Battle_Mind))) 
+				|| ((((Unit)UnitList[TargetIndex]).Faction != (int)UnitFaction.Ninja) && (((Unit)UnitList[TargetIndex]).HasFeat((int)PirateFeat.StunImmune))))
 			{
 				TextEvents.Add(new TextEvent("Immune!",3,TargetHardLoc.X+64,TargetHardLoc.Y,TargetHardLoc.X+64, TargetHardLoc.Y - 35,System.Drawing.Color.White,System.Drawing.Color.White, (int)TextEventType.Combat));
 			}
@@ -476,7 +476,7 @@ namespace SOTSF
 				EffectTriggered = true;
 				// Defense is fixed, with no die. Only the attacker rolls.
 				int DefenseRoll = ((Unit)UnitList[TargetIndex]).Level + DefenseStat + 5;
-				if (((Unit)UnitList[TargetIndex]).Faction == 6)
+				if (((Unit)UnitList[TargetIndex]).Faction == (int)UnitFaction.Ninja)
 				{
                     // For a ninja target with Shroud_Of_Undeath, there is a 1 in 20 chance the defense
                     // becomes 999, which no attack roll here can beat.
@@ -532,7 +532,7 @@ namespace SOTSF
 		{
 			switch(Faction)
 			{
-				case 0: 
+				case (int)UnitFaction.Pirate_A: 
 				{
 					PirateMelee_Weak = new AnimationEvent(60,89,1);
 					PirateMelee_Strong = new AnimationEvent(90,129,1.3F);
@@ -540,7 +540,7 @@ namespace SOTSF
 					PirateCast = new AnimationEvent(223,242,.66F);
 					break;
 				}
-				case 1: 
+				case (int)UnitFaction.Pirate_B: 
 				{
 					PirateMelee_Weak = new AnimationEvent(60,89,1);
 					PirateMelee_Strong = new AnimationEvent(90,129,1.3F);
@@ -548,7 +548,7 @@ namespace SOTSF
 					PirateCast = new AnimationEvent(168,181,.36F);
 					break;
 				}
-				case 2: 
+				case (int)UnitFaction.Pirate_C: 
 				{
 					PirateMelee_Weak = new AnimationEvent(60,89,1);
 					PirateMelee_Strong = new AnimationEvent(90,139,1.6F);
@@ -556,7 +556,7 @@ namespace SOTSF
 					PirateCast = new AnimationEvent(173,193,.66F);
 					break;
 				}
-				case 3: 
+				case (int)UnitFaction.Pirate_E: 
 				{
 					PirateMelee_Weak = new AnimationEvent(60,89,1);
 					PirateMelee_Strong = new AnimationEvent(90,139,1.3F);
@@ -564,7 +564,7 @@ namespace SOTSF
 					PirateCast = new AnimationEvent(233,252,1);
 					break;
 				}
-				case 4: 
+				case (int)UnitFaction.Sharkbeard: 
 				{
 					PirateMelee_Weak = new AnimationEvent(60,80,1);
 					PirateMelee_Strong = new AnimationEvent(90,129,1);
@@ -572,7 +572,7 @@ namespace SOTSF
 					PirateCast = new AnimationEvent(223,242,1);
 					break;
 				}
-				case 5: 
+				case (int)UnitFaction.Takaliu: 
 				{
 					PirateMelee_Weak = new AnimationEvent(0,0,1);
 					PirateMelee_Strong = new AnimationEvent(0,0,1);

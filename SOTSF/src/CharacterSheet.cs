@@ -85,7 +85,7 @@ namespace SOTSF
 			for(int i = 0; i < ButtonList.Length; i++)
 			{
 				// This relies on ResetView putting the four plus buttons at indices 3 to 6.
-				if(i >= 3)
+				if(i >= StrPlusButton)
 				{
 					if(_AbilityPicks <= 0)
 						ButtonList[i].Disable = true;

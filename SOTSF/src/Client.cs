@@ -131,14 +131,14 @@ namespace SOTSF
 				int SaveUnitTotal=0;
 				for (int i=0;i<PoolArray.Count;i++)
 				{
-					if (((Unit)PoolArray[i]).Faction==6)
+					if (((Unit)PoolArray[i]).Faction==(int)UnitFaction.Ninja)
 					{SaveUnitTotal++;} // Add To Number Of Units To Be Saved
 				}
 				TempSaveFile.WriteLine(SaveUnitTotal.ToString()); // Units In Pool
 				TempSaveFile.WriteLine("*****************");
 				for (int i=0;i<PoolArray.Count;i++)
 				{
-					if (((Unit)PoolArray[i]).Faction==6)
+					if (((Unit)PoolArray[i]).Faction==(int)UnitFaction.Ninja)
 					{
 						// Each unit block is a blank line, the name, then label and value pairs.
 						// The loader skips the labels by position rather than reading them.
@@ -206,7 +206,7 @@ namespace SOTSF
 					// Faction 6 matches the filter used when saving.
 					TempUnit.UnitIndex=DrakkenLoad;
 					TempUnit.Energy=100; // Units Start Out With No Energy
-					TempUnit.Faction=6; // Drakken's Force
+					TempUnit.Faction=(int)UnitFaction.Ninja; // Drakken's Force
 					TempUnit.Name=TempLoadFile.ReadLine();
 					TempLoadFile.ReadLine(); // STR: Comment
 					TempUnit.STR=Convert.ToInt32(TempLoadFile.ReadLine());

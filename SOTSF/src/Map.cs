@@ -101,7 +101,7 @@ namespace SOTSF
 					{
 						((Unit)_UnitList[i]).ProcessAction(sprite, ElapsedTime, TextEvents, Script, this, Audio, TileDraw.Textures);
 						if (HeartbeatTime>=1) ((Unit)_UnitList[i]).Heartbeat(this, ElapsedTime);
-						if (((Unit)_UnitList[i]).Faction==6)
+						if (((Unit)_UnitList[i]).Faction==(int)UnitFaction.Ninja)
 						{
 							// A party unit (faction 6) whose PickTabs returns true has the cursor
 							// over its own control. Tile picking is then suppressed for this frame
@@ -191,7 +191,7 @@ namespace SOTSF
 					if (((Unit)_UnitList[TargetUnit]).IsAlive())
 					{
 						//Player clicked on a friendly party member, switch to that one as the selected one
-						if (((Unit)_UnitList[TargetUnit]).Faction == 6)
+						if (((Unit)_UnitList[TargetUnit]).Faction == (int)UnitFaction.Ninja)
 						{
 							_SelectedUnitIndex = _FieldTile[_PickedTile.X, _PickedTile.Y,0].LocalUnitIndex;
 						}
@@ -228,7 +228,7 @@ namespace SOTSF
 					if (((Unit)_UnitList[_SelectedUnitIndex]).CanGiveAction())
 					((Unit)_UnitList[_SelectedUnitIndex]).SetMovePath(Pathfind(((Unit)_UnitList[_SelectedUnitIndex]).Tile, _PickedTile),false);
 				}
-				else if (((Unit)_UnitList[TargetUnit]).IsAlive() && ((Unit)_UnitList[TargetUnit]).Faction!=6)
+				else if (((Unit)_UnitList[TargetUnit]).IsAlive() && ((Unit)_UnitList[TargetUnit]).Faction!=(int)UnitFaction.Ninja)
 				{
 					((Unit)_UnitList[_SelectedUnitIndex]).TargetIndex = TargetUnit;
 					((Unit)_UnitList[_SelectedUnitIndex]).DecidePlayerCombatAction(this);
@@ -259,7 +259,7 @@ namespace SOTSF
 				}
 				else
 				{
-					if (((Unit)_UnitList[TargetUnit]).IsAlive() && ((Unit)_UnitList[TargetUnit]).Faction!=6) 
+					if (((Unit)_UnitList[TargetUnit]).IsAlive() && ((Unit)_UnitList[TargetUnit]).Faction!=(int)UnitFaction.Ninja) 
 						((Unit)_UnitList[_SelectedUnitIndex]).TargetIndex = TargetUnit;
 					((Unit)_UnitList[_SelectedUnitIndex]).RushToTarget(this);
 				}
@@ -283,7 +283,7 @@ namespace SOTSF
 					FocusOn((int)TargVec.X, (int)TargVec.Y);		
 					// Focusing only changes the selection for a living party member. Other units
 					// are centred and highlighted but never selected.
-					if (((Unit)_UnitList[UnitIndex]).Faction == 6 && ((Unit)_UnitList[UnitIndex]).IsAlive())
+					if (((Unit)_UnitList[UnitIndex]).Faction == (int)UnitFaction.Ninja && ((Unit)_UnitList[UnitIndex]).IsAlive())
 						_SelectedUnitIndex = UnitIndex;
 					HighlightUnit(UnitIndex);
 				}
@@ -350,13 +350,13 @@ namespace SOTSF
 				// view cannot run off the map.
 				if (Cursor.Position.X==0)
 				{
-					if (_FieldTile[0, _GridHeight-1, 0].ScreenLoc.X<1024-128)
+					if (_FieldTile[0, _GridHeight-1, 0].ScreenLoc.X<Base.ScreenWidth-128)
 					{
 						_ViewOffset.X +=Change;		
 						MoveOffset = true;
 					}
 				}
-				else if (Cursor.Position.X>=1024-1)
+				else if (Cursor.Position.X>=Base.ScreenWidth-1)
 				{
 					if (_FieldTile[(_GridWidth-1), 0, 0].ScreenLoc.X>0)
 					{
@@ -366,13 +366,13 @@ namespace SOTSF
 				}
 				if (Cursor.Position.Y==0)
 				{
-					if (_FieldTile[0, 0, 0].ScreenLoc.Y<768-39)
+					if (_FieldTile[0, 0, 0].ScreenLoc.Y<Base.ScreenHeight-39)
 					{
 						_ViewOffset.Y +=Change;
 						MoveOffset = true;
 					}
 				}
-				else if (Cursor.Position.Y>=768-1)
+				else if (Cursor.Position.Y>=Base.ScreenHeight-1)
 				{
 					if (_FieldTile[(_GridWidth-1), (_GridHeight-1), 0].ScreenLoc.Y>0)
 					{
@@ -532,7 +532,7 @@ namespace SOTSF
 			int NC=0;
 			for (int k=0; k<_UnitList.Count; k++) 
 			{
-				if (((Unit)_UnitList[k]).Faction == 6)
+				if (((Unit)_UnitList[k]).Faction == (int)UnitFaction.Ninja)
 					NC++;
 				else return NC;
 			}
@@ -561,7 +561,7 @@ namespace SOTSF
 			int Low = 50;
 			for (int k=0; k<_UnitList.Count; k++)
 			{
-				if (((Unit)_UnitList[k]).Faction == 6)
+				if (((Unit)_UnitList[k]).Faction == (int)UnitFaction.Ninja)
 					if (((Unit)_UnitList[k]).Level<Low) Low = ((Unit)_UnitList[k]).Level;
 			}
 			return Low;
@@ -577,7 +577,7 @@ namespace SOTSF
 			int High = 0;
 			for (int k=0; k<_UnitList.Count; k++)
 			{
-				if (((Unit)_UnitList[k]).Faction == 6)
+				if (((Unit)_UnitList[k]).Faction == (int)UnitFaction.Ninja)
 					if (((Unit)_UnitList[k]).Level>High) High = ((Unit)_UnitList[k]).Level;
 			}
 			return High;
@@ -594,7 +594,7 @@ namespace SOTSF
 				int Cnt=0, LevelSum=0;
 				for (int k=0; k<_UnitList.Count; k++)
 				{
-					if (((Unit)_UnitList[k]).Faction == 6) 
+					if (((Unit)_UnitList[k]).Faction == (int)UnitFaction.Ninja) 
 					{
 						Cnt++;
 						LevelSum += ((Unit)_UnitList[k]).Level;
@@ -624,7 +624,7 @@ namespace SOTSF
 				int NCount = NinjaCount();
 				int DCount = 0;
 				for (int k=0; k<_UnitList.Count; k++)
-					if (((Unit)_UnitList[k]).Faction == 6) 
+					if (((Unit)_UnitList[k]).Faction == (int)UnitFaction.Ninja) 
 						if (!((Unit)_UnitList[k]).IsAlive()) DCount++;
 				if (DCount>=NCount)
 				{
@@ -633,7 +633,7 @@ namespace SOTSF
 					if (_MapName == "ACT_1_C.SFM")
 					{
 						for (int k=0; k<_UnitList.Count; k++)
-							if (((Unit)_UnitList[k]).Faction == 4) 
+							if (((Unit)_UnitList[k]).Faction == (int)UnitFaction.Sharkbeard) 
 							{
 								Script.Execute("END_ACT_1.SFS");
 								return;
@@ -755,7 +755,7 @@ namespace SOTSF
 			while(_UnitList.Count>0)
 			{
 				((Unit)_UnitList[0]).HaltAction();
-				if (((Unit)_UnitList[0]).Faction == 6)
+				if (((Unit)_UnitList[0]).Faction == (int)UnitFaction.Ninja)
 					NinjaList.Add(_UnitList[0]);
 				else 
 					UnitStore.Add(_UnitList[0]);

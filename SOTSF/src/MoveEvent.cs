@@ -64,7 +64,7 @@ namespace SOTSF
 
 					// Ninjas pay 5 energy for a burst; with less than 5 the burst is cancelled and
 					// the move falls back to normal walking speed.
-					if (Faction == 6 && !_Improved_Burst)
+					if (Faction == (int)UnitFaction.Ninja && !_Improved_Burst)
 					{
 						if (Energy < 5)
 						{
@@ -96,7 +96,7 @@ namespace SOTSF
 			if (!PastMidpoint && _SecondsPast >= (_SecondsLong / 2))
 			{
 				//Perform Midpoint Move Calculations
-				if (Faction == 6) //Ninja
+				if (Faction == (int)UnitFaction.Ninja) //Ninja
 				{
 					_HoldMove = !CurrentMap.FieldTile[_EndTile.X, _EndTile.Y, _EndTile.Z].NinjaEnter(_UnitIndex, Script);
 				}
@@ -124,7 +124,7 @@ namespace SOTSF
 					_SecondsPast = _SecondsLong + 1.0f;
 				}
 
-				if (Faction == 6)
+				if (Faction == (int)UnitFaction.Ninja)
 				{
 					if (_Burst)
 					{

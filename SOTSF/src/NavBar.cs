@@ -9,7 +9,7 @@ namespace SOTSF
 {
 	public class NavBar
 	{
-		private int _State = 0;
+		private int _State = (int)GameState.Option_Screen;
 
 		private GraphicsSprite gsButton;
 		private GraphicsSprite gsBackgroundSquare;
@@ -73,10 +73,9 @@ namespace SOTSF
 
 		public void Draw(Sprite sprite, float ElapsedTime, Map CurrentMap, Microsoft.DirectX.Direct3D.Font ClientFont, SoundManager Audio)
 		{
-			// _State: 0 main menu, 1 field, 2 dialogue, 3 story scroll, 4 character sheet.
 			switch (_State)
 			{
-				case 0: //Main Menu
+				case (int)GameState.Option_Screen: //Main Menu
 					
 					gsBackgroundSquare.Draw(sprite, htInterfaceTexture);
 
@@ -158,7 +157,7 @@ namespace SOTSF
 					gsButton.Draw(sprite, htInterfaceTexture, "BUTTON_MUSIC");
 					
 					break;
-				case 1: //Field
+				case (int)GameState.Normal_Play: //Field
 					Rain(sprite, ElapsedTime, CurrentMap);
 
 					// Ninja units (faction 6) are assumed to come first in UnitList; the loop
@@ -166,7 +165,7 @@ namespace SOTSF
 					// the previous one.
 					for (int i = 0; i < CurrentMap.UnitList.Count; i++)
 					{
-						if (((Unit)CurrentMap.UnitList[i]).Faction == 6)
+						if (((Unit)CurrentMap.UnitList[i]).Faction == (int)UnitFaction.Ninja)
 						{
 							((Unit)CurrentMap.UnitList[i]).DrawTab(3, 5 + (i * 100), sprite, htInterfaceTexture, CurrentMap);
 						}
@@ -176,14 +175,14 @@ namespace SOTSF
 						}
 					}
 					break;
-				case 2: //Message
+				case (int)GameState.Dialogue: //Message
 					Rain(sprite, ElapsedTime, CurrentMap);
 
 					// Finishing a dialogue unpauses the map; while it is showing, the map is kept
 					// paused.
 					if (CurrentDialog.EndDialog)
 					{
-						_State = 1;
+						_State = (int)GameState.Normal_Play;
 						CurrentMap.Pause = false;						
 					}
 					else
@@ -208,7 +207,7 @@ namespace SOTSF
 						}
 					}
 					break;
-				case 3: //Story Scroll
+				case (int)GameState.StoryScroll: //Story Scroll
 					gsStoryScroll.Draw(sprite, htInterfaceTexture);
 					DrawStoryScrollText(sprite, ElapsedTime, ClientFont);
 					gsStoryScroll.Draw(sprite, htInterfaceTexture, "STORY_SCREEN_B");
@@ -222,13 +221,13 @@ namespace SOTSF
 					gsButton.Draw(sprite, htInterfaceTexture);
 					break;
 
-				case 4: //Character Sheet
+				case (int)GameState.UnitSheet: //Character Sheet
 					// The sheet is cleared when its Draw returns false, and the next frame goes
 					// back to the field.
 					if (CurrentSheet == null)
 					{
 						CurrentMap.Pause = false;
-						_State = 1;
+						_State = (int)GameState.Normal_Play;
 					}
 					else
 					{
@@ -318,8 +317,8 @@ namespace SOTSF
 			_ScrollCentered = CenterText;
 			// Text starts at the bottom edge of a 768-pixel-high screen and scrolls up 8 pixels a
 			// second.
-			_StoryScrollY = 768.0f;			
-			_State = 3;
+			_StoryScrollY = Base.ScreenHeight;			
+			_State = (int)GameState.StoryScroll;
 			// The continue button goes 10 pixels in from the lower-right corner of a 1024 x 768
 			// screen.
 			gsButton.MoveTo(1014.0f - gsButton.Width, 758.0f - gsButton.Height);			
@@ -351,18 +350,18 @@ namespace SOTSF
 
 		public void AddDialogue(string Text, int AvatarID)
 		{
-			_State = 2;
+			_State = (int)GameState.Dialogue;
 			CurrentDialog.NewDialog(htInterfaceTexture, Text, AvatarID);
 		}
 
 		//Events
 		public bool RightClick(Map CurrentMap)
 		{
-			if (_State == 1) //Field
+			if (_State == (int)GameState.Normal_Play) //Field
 			{
 				for (int i = 0; i < CurrentMap.UnitList.Count; i++)
 				{
-					if (((Unit)CurrentMap.UnitList[i]).Faction == 6)
+					if (((Unit)CurrentMap.UnitList[i]).Faction == (int)UnitFaction.Ninja)
 					{
 						if (((Unit)CurrentMap.UnitList[i]).RightClickTab(CurrentMap))
 						{
@@ -381,16 +380,16 @@ namespace SOTSF
 
 		public bool LeftClick(Map CurrentMap, ref bool SaveGame, ref bool LoadGame, ref bool NewGame, ref bool ExitGame, SoundManager Audio)
 		{
-			if (_State == 1) //Field
+			if (_State == (int)GameState.Normal_Play) //Field
 			{
 				for (int i = 0; i < CurrentMap.UnitList.Count; i++)
 				{
-					if (((Unit)CurrentMap.UnitList[i]).Faction == 6)
+					if (((Unit)CurrentMap.UnitList[i]).Faction == (int)UnitFaction.Ninja)
 					{
 						if (((Unit)CurrentMap.UnitList[i]).LeftClickTab(CurrentMap))
 						{
 							CurrentSheet = new CharacterSheet(htInterfaceTexture, (Unit)CurrentMap.UnitList[i]);
-							_State = 4;
+							_State = (int)GameState.UnitSheet;
 							CurrentMap.Pause = true;
 							return true;
 						}
@@ -401,14 +400,14 @@ namespace SOTSF
 					}
 				}
 			}
-			else if (_State == 4) //Character Sheet
+			else if (_State == (int)GameState.UnitSheet) //Character Sheet
 			{
 				if (CurrentSheet != null)
 				{
 					CurrentSheet.LeftClick();
 				}
 			}
-			else if (_State == 2) //Dialogue
+			else if (_State == (int)GameState.Dialogue) //Dialogue
 			{
 				if (CurrentDialog.CanContinue)
 				{
@@ -419,24 +418,24 @@ namespace SOTSF
 					}
 				}
 			}
-			else if (_State == 3) //Story Scroll
+			else if (_State == (int)GameState.StoryScroll) //Story Scroll
 			{
 				if (gsButton.PickSprite())
 				{
 					if (CurrentMap != null)
 					{
-						_State = 1;
+						_State = (int)GameState.Normal_Play;
 						Audio.SoundPaused = false;
 						CurrentMap.Pause = false;						
 					}
 					else
 					{
-						_State = 0;
+						_State = (int)GameState.Option_Screen;
 					}
 					return true;
 				}
 			}
-			else if (_State == 0) //Main Menu
+			else if (_State == (int)GameState.Option_Screen) //Main Menu
 			{
 				// A throwaway sprite is used for hit-testing so gsButton keeps the continue-button
 				// position the other states rely on.
@@ -462,7 +461,7 @@ namespace SOTSF
 				if (CurrentMap != null && button.PickSprite())
 				{
 					SaveGame = true;
-					_State = 1;
+					_State = (int)GameState.Normal_Play;
 					CurrentMap.Pause = false;
 					return true;
 				}
@@ -480,7 +479,7 @@ namespace SOTSF
 				if (button.PickSprite())
 				{
 					NewGame = true;
-					_State = 1;					
+					_State = (int)GameState.Normal_Play;					
 					return true;
 				}
 
@@ -505,17 +504,17 @@ namespace SOTSF
 		{
 			// With a map loaded, Escape from dialogue, menu or scroll returns to the field; any
 			// other state opens the main menu.
-			if (_State == 2 || _State == 0 || _State == 3)
+			if (_State == (int)GameState.Dialogue || _State == (int)GameState.Option_Screen || _State == (int)GameState.StoryScroll)
 			{
 				if (CurrentMap != null)
 				{
-					_State = 1;
+					_State = (int)GameState.Normal_Play;
 					CurrentMap.Pause = false;
 					return;
 				}
 			}
 
-			_State = 0;
+			_State = (int)GameState.Option_Screen;
 
 			if (CurrentMap != null)
 			{

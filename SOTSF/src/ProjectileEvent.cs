@@ -57,16 +57,16 @@ namespace SOTSF
 			{
 				switch (_ProjectileClass)
 				{
-					case 0: //Gun
+					case (int)ProjectileType.Bullet: //Gun
 						gsProjectile.SetTexture(htTexture, "PROJECTILE_BULLET");
 						// A new Random each shot picks GUNSHOT_1 or GUNSHOT_2.
 						Audio.PlaySound("GUNSHOT_" + (new Random().Next(2) + 1) + ".SF", false);
 						break;
-					case 1: //Dagger
+					case (int)ProjectileType.Dagger: //Dagger
 						gsProjectile.SetTexture(htTexture, "PROJECTILE_DAGGER");
 						Audio.PlaySound("PROJECTILE_DAGGER.SF", false);
 						break;
-					case 2: //Shuriken/Star
+					case (int)ProjectileType.ThrowingStar: //Shuriken/Star
 						gsProjectile.SetTexture(htTexture, "PROJECTILE_STAR");
 						Audio.PlaySound("PROJECTILE_STAR.SF", false);
 						break;
@@ -79,7 +79,7 @@ namespace SOTSF
 			_SecondsPast += ElapsedTime;
 
 			// Daggers and stars spin; bullets don't.
-			if (_ProjectileClass != 0)
+			if (_ProjectileClass != (int)ProjectileType.Bullet)
 			{
 				gsProjectile.Rotate += 15.0f * ElapsedTime;
 			}

@@ -124,16 +124,16 @@ namespace SOTSF
                             {
                                 switch (((Unit)CurrentMap.UnitList[iTarget]).Faction)
                                 {
-                                    case 0:
+                                    case (int)UnitFaction.Pirate_A:
                                         Headshot = (int)PortraitID.Pirate_A;
                                         break;
-                                    case 1:
+                                    case (int)UnitFaction.Pirate_B:
                                         Headshot = (int)PortraitID.Pirate_B;
                                         break;
-                                    case 2:
+                                    case (int)UnitFaction.Pirate_C:
                                         Headshot = (int)PortraitID.Pirate_C;
                                         break;
-                                    case 3:
+                                    case (int)UnitFaction.Pirate_E:
                                         Headshot = (int)PortraitID.Pirate_E;
                                         break;
                                 }

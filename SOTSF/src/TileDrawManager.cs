@@ -221,7 +221,7 @@ namespace SOTSF
 					else if(CurrentTile.Picked)
 					{
 						gsSelect.MoveTo(un.ScreenLoc(ViewOffset));
-						if(un.Faction == 6)
+						if(un.Faction == (int)UnitFaction.Ninja)
 						{
 							gsSelect.Draw(sprite,htTexture);
 						}

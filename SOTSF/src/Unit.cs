@@ -114,7 +114,7 @@ namespace SOTSF
 			UnitLevelUp = new AnimationEvent(1000, 1060, 2f);
 			Die = new AnimationEvent(0, 29, 1f);
 			_DeathScript = "";
-			_Status = 1;
+			_Status = (int)UnitStatus.Normal;
 			_TargetIndex = -1;
 			_DeadTimer = 25;
 			_MaxAttackRT = 3;
@@ -136,7 +136,7 @@ namespace SOTSF
 			if(_DrawCell != -1) //Draw On Screen
 			{
 				// Cloaked units draw with alpha 150 of 255, so they stay partly visible.
-				if(_Status != 2) //normal drawing
+				if(_Status != (int)UnitStatus.Stealth) //normal drawing
 					Animation.Draw(sprite, DrawColor, _DrawCell, _Facing, _Faction, _HardLoc, ViewOffset);
 				else	//Cloaked drawing
 					Animation.Draw (sprite, Color.FromArgb(150, DrawColor), _DrawCell, _Facing, _Faction, _HardLoc, ViewOffset);
@@ -147,7 +147,7 @@ namespace SOTSF
 		{
 			// Only player units get a tab. It is created on the first draw and drawn from the next
 			// one, so it is missing for one frame.
-			if(_Faction == 6) //Draw Player Characters Tab Stuff
+			if(_Faction == (int)UnitFaction.Ninja) //Draw Player Characters Tab Stuff
 			{
 				if(CharacterTab != null)
 					CharacterTab.Draw(X, Y, sprite, htGUITexture, CurrentMap);
@@ -205,7 +205,7 @@ namespace SOTSF
 			
 			
 			//See if Unit should die
-			if(_Status != -1 && _Health <= 0 && _Status !=0)
+			if(_Status != (int)UnitStatus.Dead && _Health <= 0 && _Status != (int)UnitStatus.Dying)
 				KillUnit(CurrentMap);
 			
 			//continue
@@ -220,14 +220,14 @@ namespace SOTSF
 			}
 			
 			//If Dead
-			if(_Status == -1)
+			if(_Status == (int)UnitStatus.Dead)
 			{
 				if(_DeadTimer > 0)
 				{
 					_DeadTimer -= ElapsedTime;
 					if(_DeadTimer <= 0)
 					{
-						if(_Faction != 6)
+						if(_Faction != (int)UnitFaction.Ninja)
 							CurrentMap.FieldTile[_Tile.X, _Tile.Y, _Tile.Z].UnitExit();
 						else
 						{
@@ -244,7 +244,7 @@ namespace SOTSF
 			}
 			
 			//Dying...not dead yet
-			if(_Status == 0)
+			if(_Status == (int)UnitStatus.Dying)
 			{
 				_DrawCell = Die.GetNextCell(ElapsedTime);
 				
@@ -253,7 +253,7 @@ namespace SOTSF
 				if(_DrawCell == -1)
 				{
 					DeathCheck(CurrentMap, TextEvents, Script);
-					_Status = -1;
+					_Status = (int)UnitStatus.Dead;
 					_DrawCell = Die.EndCell;
 					
 					//Check special script
@@ -264,12 +264,12 @@ namespace SOTSF
 			}
 			
 			//if stunned, tick till its over, thenm switch state to active
-			if(_Status == 3)
+			if(_Status == (int)UnitStatus.Stunned)
 			{
 				// When stun time has run out, control falls through to normal processing in the
 				// same frame.
 				if(_StunLength <= 0)
-					_Status = 1;
+					_Status = (int)UnitStatus.Normal;
 				else
 				{
 					_DrawCell = Stunned.GetNextCell(ElapsedTime);
@@ -307,7 +307,7 @@ namespace SOTSF
 					// Each queued tile becomes one MoveEvent starting from the current tile. Only
 					// one is started per loop pass, and it is taken off the pathfind list right
 					// away.
-					arMoveEvent.Add(new MoveEvent(_Tile, (Vector3I)arMovePathfind[0], _UnitIndex, _BurstMove, HasFeat(20)));
+					arMoveEvent.Add(new MoveEvent(_Tile, (Vector3I)arMovePathfind[0], _UnitIndex, _BurstMove, HasFeat((int)NinjaFeat.Improved_Burst)));
 					_DrawCell = ((MoveEvent)arMoveEvent[0]).ProcessMove(ElapsedTime, ref _Tile, ref _HardLoc, ref _Facing, CurrentMap, _Faction, Script, Walk, ref _Energy);
 					arMovePathfind.RemoveAt(0);
 				} //end while loop
@@ -364,7 +364,7 @@ namespace SOTSF
 				// dropped.
 				if(_Energy >= 15) //see if enough energy left
 				{
-					_Status = 2;
+					_Status = (int)UnitStatus.Stealth;
 					Energy -= 15;
 				}
 			}
@@ -394,7 +394,7 @@ namespace SOTSF
 			HaltAction();
 			
 			//Ninjas
-			if(_Faction == 6)
+			if(_Faction == (int)UnitFaction.Ninja)
 			{
 				CurrentMap.CheckDeadNinja(Script);
 				// Player deaths cost 300 XP, except on maps whose names start with ACT_1.
@@ -411,7 +411,7 @@ namespace SOTSF
 				{
 					// UnitList must hold all faction-6 units first; the loop stops at the first
 					// unit of another faction.
-					if(((Unit)CurrentMap.UnitList[a]).Faction != 6)
+					if(((Unit)CurrentMap.UnitList[a]).Faction != (int)UnitFaction.Ninja)
 						break;
 					
 					//Only award to those still alive, and targeted on this unit
@@ -439,7 +439,7 @@ namespace SOTSF
 					//award
 					for(int a = 0; a < CurrentMap.UnitList.Count; a++)
 					{
-						if(((Unit)CurrentMap.UnitList[a]).Faction != 6)
+						if(((Unit)CurrentMap.UnitList[a]).Faction != (int)UnitFaction.Ninja)
 							break;
 						
 						//Only award to those still alive, and targeted on this unit
@@ -473,14 +473,14 @@ namespace SOTSF
 		public void Heartbeat(Map CurrentMap, float ElapsedTime) //This pushes the time forward
 		{
 			//see if can give action, if not award empty heartbeat
-			if(!IsAlive() && _Status != 3)
+			if(!IsAlive() && _Status != (int)UnitStatus.Stunned)
 				return;
 			
 			//Energy Restore
 			if(_Energy < 100)
 			{
 				Energy += 1;
-				if(HasFeat(21)) //+1 if has feat
+				if(HasFeat((int)NinjaFeat.Improved_Energy_Regeneration)) //+1 if has feat
 					Energy += 1;
 				if(_TargetIndex == -1) //+1 if not in combat
 					Energy += 1;
@@ -490,7 +490,7 @@ namespace SOTSF
 			if(_Health < _MaxHealth && _TargetIndex == -1)
 			{
 				Health += 1;
-				if(HasFeat(22))
+				if(HasFeat((int)NinjaFeat.Improved_Health_Regeneration))
 					Health += 1;
 			}
 			
@@ -522,20 +522,20 @@ namespace SOTSF
 							// may have moved while it waited.
 							_Facing = World.GetFacingBetweenTiles(_Tile, ((Unit)CurrentMap.UnitList[_TargetIndex]).Tile);
 						}
-						else if(_Faction == 6)
+						else if(_Faction == (int)UnitFaction.Ninja)
 							DecidePlayerCombatAction(CurrentMap);
 						else
 							DecideNPCCombatAction(CurrentMap);
 					}
 				} //If not targeted Look for Enemies
-				else if(_Faction != 6)
+				else if(_Faction != (int)UnitFaction.Ninja)
 				{
 					// Player units never search for targets here; they only pick one up through a
 					// hit, a dodge or a target's death.
 					if(FindCombatTarget(CurrentMap) == -1)
 					{
 						//Do metronome cycle, Patrol or Wander
-						if(_AIState == 0)
+						if(_AIState == (int)UnitAIState.Patrol)
 							Patrol(CurrentMap, ElapsedTime);
 						else
 							Wander(CurrentMap, ElapsedTime);
@@ -554,7 +554,7 @@ namespace SOTSF
 		/// </summary>
 		public void Refresh()
 		{
-			_Status = 1;
+			_Status = (int)UnitStatus.Normal;
 			Health = _MaxHealth;
 			Energy = 100;
 			_DeadTimer = 25;
@@ -684,7 +684,7 @@ namespace SOTSF
 		public void DecideNPCCombatAction(Map CurrentMap)
 		{
 			//invalid target
-			if(_Status == 3 || _TargetIndex == -1)
+			if(_Status == (int)UnitStatus.Stunned || _TargetIndex == -1)
 				return;
 			
 			//Target is dead, start over
@@ -729,17 +729,17 @@ namespace SOTSF
 			if(Distance <= 1)
 			{
 				if(CurrentMap.rand.Next(2) == 0) //50/50 chance
-					NewAttack(1, CurrentMap.UnitList); //Forward Slice
-				else NewAttack(0, CurrentMap.UnitList); //Quick Slash
+					NewAttack((int)PirateFeat.Melee_Strong, CurrentMap.UnitList); //Forward Slice
+				else NewAttack((int)PirateFeat.Melee_Weak, CurrentMap.UnitList); //Quick Slash
 			} //if within aggressive range, charge (5 tiles away)
 			else if(Distance <= 5)
 				RushToTarget(CurrentMap);
 			else if(Distance <= 10)
 			{
 				//chase target, unless quick shot is known (2/3 chance to use it then)
-				if(!HasFeat(2) || CurrentMap.rand.Next(3) == 0)
+				if(!HasFeat((int)PirateFeat.Ranged) || CurrentMap.rand.Next(3) == 0)
 					RushToTarget(CurrentMap);
-				else NewAttack(2, CurrentMap.UnitList);
+				else NewAttack((int)PirateFeat.Ranged, CurrentMap.UnitList);
 			}
 			else //Else Move TOwards
 				RushToTarget(CurrentMap);
@@ -748,12 +748,12 @@ namespace SOTSF
 		
 		/// <summary>
 		/// Player units in melee pick a known feat with ID 1..11. Within 10 tiles
-		/// they use feat 16 if known, otherwise attack 0. Farther than that, they do nothing.
+		/// they use Star_Storm if known, otherwise Basic_Star. Farther than that, they do nothing.
 		/// </summary>
 		public void DecidePlayerCombatAction(Map CurrentMap)
 		{
 			//invalid target
-			if(_Status == 3 || _TargetIndex == -1)
+			if(_Status == (int)UnitStatus.Stunned || _TargetIndex == -1)
 				return;
 						
 			AttackBuffer.Clear();
@@ -797,15 +797,15 @@ namespace SOTSF
 			else if(Distance <= 10)
 			{
 				//look for quick off-balance strike
-				if(HasFeat(16))
-					NewAttack(16, CurrentMap.UnitList);
+				if(HasFeat((int)NinjaFeat.Star_Storm))
+					NewAttack((int)NinjaFeat.Star_Storm, CurrentMap.UnitList);
 				else //normal ranged attack
-					NewAttack(0, CurrentMap.UnitList);
+					NewAttack((int)NinjaFeat.Basic_Star, CurrentMap.UnitList);
 				
 				//maybe use special ranged, 1 in 25 chance
-				if(CurrentMap.rand.Next(25) == 0 && HasFeat(15))
+				if(CurrentMap.rand.Next(25) == 0 && HasFeat((int)NinjaFeat.Brilliant_Star))
 				{
-					NewAttack(15, CurrentMap.UnitList);
+					NewAttack((int)NinjaFeat.Brilliant_Star, CurrentMap.UnitList);
 					_AttackRT = 0;
 				}
 			}
@@ -844,24 +844,24 @@ namespace SOTSF
 			float ClosestDistance = 999;
 			
 			//Find New Target
-			if(_Faction != 6) //Check all Ninjas
+			if(_Faction != (int)UnitFaction.Ninja) //Check all Ninjas
 			{
 				for(int a = 0; a < CurrentMap.UnitList.Count; a++)
 				{
 					//exiit if not found a ninja
-					if(((Unit)CurrentMap.UnitList[a]).Faction != 6)
+					if(((Unit)CurrentMap.UnitList[a]).Faction != (int)UnitFaction.Ninja)
 						break;
 					
 					//Find range and targets in order
 					if(((Unit)CurrentMap.UnitList[a]).IsAlive())
 					{
 						//set unit to return to full visible range, even if cloaked (and has feat)
-						if(((Unit)CurrentMap.UnitList[a]).Status == 2)
+						if(((Unit)CurrentMap.UnitList[a]).Status == (int)UnitStatus.Stealth)
 						{
 							// Once any cloaked player is seen, VisibleRange stays lowered for
-							// every unit checked after it in this search: 0 with feat 18,
+							// every unit checked after it in this search: 0 with Shroud_Of_Undeath,
 							// otherwise 150.
-							if(((Unit)CurrentMap.UnitList[a]).HasFeat(18))
+							if(((Unit)CurrentMap.UnitList[a]).HasFeat((int)NinjaFeat.Shroud_Of_Undeath))
 								VisibleRange = 0;
 							else
 								VisibleRange = 150;
@@ -896,7 +896,7 @@ namespace SOTSF
 				//Check all Non-Neutral Targets
 				for(int a = CurrentMap.NinjaCount(); a < CurrentMap.UnitList.Count; a++)
 				{
-					if(((Unit)CurrentMap.UnitList[a]).Faction != 6 && ((Unit)CurrentMap.UnitList[a]).IsAlive())
+					if(((Unit)CurrentMap.UnitList[a]).Faction != (int)UnitFaction.Ninja && ((Unit)CurrentMap.UnitList[a]).IsAlive())
 					{
 						//Find range and targets in order
 						float Distance = World.GetDistance(((Unit)CurrentMap.UnitList[a]).HardLoc, _HardLoc);
@@ -981,28 +981,28 @@ namespace SOTSF
 		public void HitUnit(int HitterIndex, Map CurrentMap)
 		{
 			//if not normal visible state (stunned or wasn't visible), don't do anything
-			if(_Status == 3 || !IsAlive())
+			if(_Status == (int)UnitStatus.Stunned || !IsAlive())
 				return;
 			
 			//Switch back to normal state
-			_Status = 1;
+			_Status = (int)UnitStatus.Normal;
 			
 			//if no target, attack hitter
 			if(_TargetIndex == -1)
 			{
 				TargetIndex = HitterIndex;
-				if(_Faction == 6)
+				if(_Faction == (int)UnitFaction.Ninja)
 					DecidePlayerCombatAction(CurrentMap);
 				else DecideNPCCombatAction(CurrentMap);
 			}//if hitter closer or at same range than current target, target switches to hitter
 			else if(World.DistanceBetweenTiles(_Tile, ((Unit)CurrentMap.UnitList[_TargetIndex]).Tile) > World.DistanceBetweenTiles(_Tile, ((Unit)CurrentMap.UnitList[HitterIndex]).Tile))
 			{
 				TargetIndex = HitterIndex;
-				if(_Faction == 6)
+				if(_Faction == (int)UnitFaction.Ninja)
 					DecidePlayerCombatAction(CurrentMap);
 				else DecideNPCCombatAction(CurrentMap);
 			}
-			else if(HitterIndex != _TargetIndex && _Faction != 6 && CurrentMap.rand.Next(5) == 0) //else 20% change to switch to target if not already, and these are Npc's
+			else if(HitterIndex != _TargetIndex && _Faction != (int)UnitFaction.Ninja && CurrentMap.rand.Next(5) == 0) //else 20% change to switch to target if not already, and these are Npc's
 				TargetIndex = HitterIndex;
 				
 			//Play Hit Animation if not doing something
@@ -1022,28 +1022,28 @@ namespace SOTSF
 		public void DodgeUnit(int HitterIndex, Map CurrentMap)
 		{
 			//if not normal visible state (stunned or wasn't visible), don't do anything
-			if(_Status == 3 || !IsAlive())
+			if(_Status == (int)UnitStatus.Stunned || !IsAlive())
 				return;
 			
 			//Switch back to normal state
-			_Status = 1;
+			_Status = (int)UnitStatus.Normal;
 			
 			//if no target, attack hitter
 			if(_TargetIndex == -1)
 			{
 				TargetIndex = HitterIndex;	
-				if(_Faction == 6)
+				if(_Faction == (int)UnitFaction.Ninja)
 					DecidePlayerCombatAction(CurrentMap);
 				else DecideNPCCombatAction(CurrentMap);
 			}//if hitter closer or at same range than current target, target switches to hitter
 			else if(World.DistanceBetweenTiles(_Tile, ((Unit)CurrentMap.UnitList[_TargetIndex]).Tile) > World.DistanceBetweenTiles(_Tile, ((Unit)CurrentMap.UnitList[HitterIndex]).Tile))
 			{
 				TargetIndex = HitterIndex;
-				if(_Faction == 6)
+				if(_Faction == (int)UnitFaction.Ninja)
 					DecidePlayerCombatAction(CurrentMap);
 				else DecideNPCCombatAction(CurrentMap);
 			}
-			else if(HitterIndex != _TargetIndex && _Faction != 6 && CurrentMap.rand.Next(5) == 0) //else 20% change to switch to target if not already, and these are Npc's
+			else if(HitterIndex != _TargetIndex && _Faction != (int)UnitFaction.Ninja && CurrentMap.rand.Next(5) == 0) //else 20% change to switch to target if not already, and these are Npc's
 				TargetIndex = HitterIndex;
 				
 			//Play Dodge Animation if not doing something
@@ -1064,13 +1064,13 @@ namespace SOTSF
 		public void StealthUnit()
 		{
 			//if not normal visible state (stunned or invisible), don't do anything
-			if(!IsAlive() || _Status == 3)
+			if(!IsAlive() || _Status == (int)UnitStatus.Stunned)
 				return;
 			
-			if(_Status == 1)
+			if(_Status == (int)UnitStatus.Normal)
 				_TryStealth = true;
-			else if(_Status == 2)
-				_Status = 1;
+			else if(_Status == (int)UnitStatus.Stealth)
+				_Status = (int)UnitStatus.Normal;
 		}
 		
 		/// <summary>
@@ -1079,11 +1079,11 @@ namespace SOTSF
 		/// </summary>
 		public void StunUnit(float LengthOfStun)
 		{
-			if(IsAlive() && !HasFeat(19))
+			if(IsAlive() && !HasFeat((int)NinjaFeat.Battle_Mind))
 			{
 				_StunLength += LengthOfStun;
 				_AttackRT = (int)_StunLength;
-				_Status = 3;
+				_Status = (int)UnitStatus.Stunned;
 				arMoveEvent.Clear();
 				arMovePathfind.Clear();
 				CurrentAttack = null;
@@ -1100,7 +1100,7 @@ namespace SOTSF
 			{
 				// Status 0 starts the death animation; ProcessAction finishes the death once it
 				// ends.
-				_Status = 0;
+				_Status = (int)UnitStatus.Dying;
 				CurrentMap.BloodSplatter(_Tile);
 				Die.Restart();
 			}
@@ -1120,11 +1120,11 @@ namespace SOTSF
 				_XP += XPAward;
 				if(_XP / XPBase > _Level)
 					LevelUp(TextEvents);
-				TextEvents.Add(new TextEvent("+XP: " + XPAward.ToString(), 3f, _HardLoc.X + 64, _HardLoc.Y, _HardLoc.X + 64, _HardLoc.Y - 10, Color.Blue, Color.White, 3));
+				TextEvents.Add(new TextEvent("+XP: " + XPAward.ToString(), 3f, _HardLoc.X + 64, _HardLoc.Y, _HardLoc.X + 64, _HardLoc.Y - 10, Color.Blue, Color.White, (int)TextEventType.Combat));
 			}
 			else //If XPAward is negative, this is to record the loss of points (on player death)
 			{
-				TextEvents.Add(new TextEvent("-XP: " + XPAward.ToString(), 3f, _HardLoc.X + 64, _HardLoc.Y, _HardLoc.X + 64, _HardLoc.Y - 10, Color.Red, Color.White, 3));
+				TextEvents.Add(new TextEvent("-XP: " + XPAward.ToString(), 3f, _HardLoc.X + 64, _HardLoc.Y, _HardLoc.X + 64, _HardLoc.Y - 10, Color.Red, Color.White, (int)TextEventType.Combat));
 				_XP += XPAward;
 				// A loss never takes the unit below its current level; XP is held at level * 500.
 				if(_XP < _Level * XPBase) //if level drops, set to capped XP, and keep at current level
@@ -1134,7 +1134,7 @@ namespace SOTSF
 		
 		public void LevelUp(ArrayList TextEvents)
 		{
-			TextEvents.Add(new TextEvent("LEVEL UP!", 3f, _HardLoc.X + 64, _HardLoc.Y - 10, _HardLoc.X + 64, _HardLoc.Y - 35, Color.Lime, Color.White, 3));
+			TextEvents.Add(new TextEvent("LEVEL UP!", 3f, _HardLoc.X + 64, _HardLoc.Y - 10, _HardLoc.X + 64, _HardLoc.Y - 35, Color.Lime, Color.White, (int)TextEventType.Combat));
 			_StatPoints++;
 			_Level++;
 			_FeatPicks++;
@@ -1151,7 +1151,7 @@ namespace SOTSF
 		public void RecalculateMaxHealth()
 		{
 			// Example: 10 stamina at level 4 gives 50 + 20 + 10 = 80 health, or 92 with feat 17.
-			if(HasFeat(17))
+			if(HasFeat((int)NinjaFeat.Iron_Guts_Brag))
 				MaxHealth = (5 * _Stamina) + (8 * _Level) + 10;
 			else MaxHealth = (5 * _Stamina) + (5 * _Level) + 10;
 		}
@@ -1185,7 +1185,7 @@ namespace SOTSF
 		public bool CanGiveAction()
 		{
 			//dead, no energy, null spots or stunned, then no action for you
-			if(_HardLoc.Equals(null) || _Tile.Equals(null) || !IsAlive() || _Status == 3 || _Energy <= 0 || _Health <= 0)
+			if(_HardLoc.Equals(null) || _Tile.Equals(null) || !IsAlive() || _Status == (int)UnitStatus.Stunned || _Energy <= 0 || _Health <= 0)
 				return false;
 			else return true;
 		}
@@ -1224,7 +1224,7 @@ namespace SOTSF
 		
 		public bool IsAlive()
 		{
-			if(_Status == -1 || _Status == 0)
+			if(_Status == (int)UnitStatus.Dead || _Status == (int)UnitStatus.Dying)
 				return false;
 			
 			return true;
@@ -1254,43 +1254,43 @@ namespace SOTSF
 				//Set appropriate values
 				switch(_Faction)
 				{
-					case 6: 
+					case (int)UnitFaction.Ninja: 
 						Hit = new AnimationEvent(60, 73, 0.36f);
 						Dodge = new AnimationEvent(74, 93, 0.66f);
 						Stunned = new AnimationEvent(94, 112, 1f);
 						UnitLevelUp = new AnimationEvent(1000, 1060, 2f);
 						Die = new AnimationEvent(458, 487, 1f);
 						break;
-					case 0: 
+					case (int)UnitFaction.Pirate_A: 
 						Hit = new AnimationEvent(149, 163, 0.36f);
 						Dodge = new AnimationEvent(223, 242, 0.66f);
 						Stunned = new AnimationEvent(130, 148, 1f);
 						Die = new AnimationEvent(164, 192, 1f);
 						break;
-					case 1: 
+					case (int)UnitFaction.Pirate_B: 
 						Hit = new AnimationEvent(168, 181, 0.36f);
 						Dodge = new AnimationEvent(129, 148, 0.66f);
 						Stunned = new AnimationEvent(149, 167, 1f);
 						Die = new AnimationEvent(182, 211, 1f);
 						break;
-					case 2: 
+					case (int)UnitFaction.Pirate_C: 
 						Hit = new AnimationEvent(159, 172, 0.36f);
 						Dodge = new AnimationEvent(173, 193, 0.66f);
 						Stunned = new AnimationEvent(140, 158, 1f);
 						Die = new AnimationEvent(194, 222, 1f);
 						break;
-					case 3: 
+					case (int)UnitFaction.Pirate_E: 
 						Hit = new AnimationEvent(159, 172, 0.36f);
 						Dodge = new AnimationEvent(233, 252, 0.66f);
 						Stunned = new AnimationEvent(140, 158, 1f);
 						Die = new AnimationEvent(173, 202, 1f);
 						break;
-					case 4: 
+					case (int)UnitFaction.Sharkbeard: 
 						Hit = new AnimationEvent(149, 162, 0.36f);
 						Dodge = new AnimationEvent(223, 242, 0.66f);
 						Die = new AnimationEvent(163, 192, 1f);
 						break;
-					case 5: 
+					case (int)UnitFaction.Takaliu: 
 						Hit = new AnimationEvent(209, 222, 0.36f);
 						Dodge = new AnimationEvent(223, 243, 0.66f);
 						break;

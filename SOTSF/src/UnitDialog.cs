@@ -31,10 +31,10 @@ namespace SOTSF {
         public UnitDialog(Hashtable htTexture) {
             // Set Background (Darkend Bar)
             gsBackground.SetTexture(htTexture, "WHITE_SQUARE");
-            gsBackground.SetSize(1024, 150);
+            gsBackground.SetSize(Base.ScreenWidth, 150);
             // Anchors the 150-pixel bar to the bottom of a 1024x768 screen, so its top edge is at
             // Y = 618.
-            gsBackground.MoveTo(0, 768 - gsBackground.Height);
+            gsBackground.MoveTo(0, Base.ScreenHeight - gsBackground.Height);
             gsBackground.DrawColor = Color.FromArgb(155, Color.Black);
         }
 
@@ -50,7 +50,7 @@ namespace SOTSF {
                     // a 0.016 s frame it moves 32 pixels, so the 512-pixel entry takes about 16
                     // frames.
                     gsPortrait.MoveBy(ElapsedTime * _Speed, 0);
-                } else if (!_PortraitOnLeft && gsPortrait.X >= 1024) {
+                } else if (!_PortraitOnLeft && gsPortrait.X >= Base.ScreenWidth) {
                     // A right-side portrait is mirrored, so it moves left until its X drops below
                     // 1024.
                     gsPortrait.MoveBy(-ElapsedTime * _Speed, 0);
@@ -188,7 +188,7 @@ namespace SOTSF {
                     gsPortrait.MoveTo(-512, gsBackground.Y - 512);
                 } else {
                     gsPortrait.ScaleBy(-1f, 1);
-                    gsPortrait.MoveTo(1024 + 512, gsBackground.Y - 512);
+                    gsPortrait.MoveTo(Base.ScreenWidth + 512, gsBackground.Y - 512);
                 }
             }
         }
